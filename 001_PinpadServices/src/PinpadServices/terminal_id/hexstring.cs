@@ -1,0 +1,45 @@
+using System;
+using System.Linq;
+
+namespace PinpadServices.terminal_id
+{
+	class HexString
+	{
+		private byte[] _data;
+        Logger log = new Logger();
+		public HexString(byte[] data)
+		{
+			_data = data;
+		}
+
+		public HexString(string data)
+		{
+			if ((data.Length & 1) != 0)
+			{
+				throw new ArgumentException("Hex string must have an even number of digits.");
+			}
+
+		_data = Enumerable.Range(0, data.Length).Where(x => x % 2 == 0).Select(x => Convert.ToByte(data.Substring(x, 2), 16)).ToArray();
+		}
+
+		public override string ToString()
+		{
+			return BitConverter.ToString(_data).Replace("-", "");
+		}
+
+		public static HexString operator ^(HexString LHS, HexString RHS)
+		{
+			int lengthRight = Math.Max(LHS._data.Length, RHS._data.Length);
+			int lengthLeft = Math.Min(LHS._data.Length, RHS._data.Length);
+
+			byte[] data = new byte[lengthRight];
+
+			for (var i = 0; i < lengthLeft; i++)
+			{
+				data[i] = (byte)(LHS._data[i] ^ RHS._data[i]);
+			}
+
+			return new HexString(data);
+		}
+	}
+}
