@@ -234,15 +234,7 @@ internal class TvsPassbook
         int page_count = get_page_count(last_printed_line_no, line_count_total, Convert.ToInt32(page_to_be_printed));
         uint res = SP40LibWrapper.PrtLoad();
         Logg.Info("PERISVC--->render   INFO: load status-" + res);
-        SP40LibWrapper.PRTFORM pForm;
-        pForm = new SP40LibWrapper.PRTFORM();
-        pForm.dwType = (uint)SP40LibWrapper.PRINTFORM.RECEIPT; // (uint)RECEIPT;
-        pForm.dwFont = (uint)SP40LibWrapper.PRINTFONT.CG; // CG;
-        pForm.dwCPI = (uint)SP40LibWrapper.PRINTPITCH.CPI16; //CPI16;
-        pForm.dwLPI = (uint)SP40LibWrapper.PRINTLINE.LPI40; //LPI40;
-        pForm.dwTOF = (uint)SP40LibWrapper.PRINTTOF.TOF120; //  TOF120;
-        pForm.dwLM = (uint)SP40LibWrapper.PRINTLEFT.LM2;
-        pForm.dwLines = 40;
+        SP40LibWrapper.PRTFORM pForm = ReceiptForm();
         uint retVal = PrtSetForm(ref pForm);
         Logg.Info("PERISVC--->render   INFO: PrtSetForm Status ---->  " + retVal);
         retVal = 39;
@@ -448,6 +440,58 @@ internal class TvsPassbook
         }
         Logg.Info("PERISVC--->render   INFO: RESULT ----->" + out_msg);
         Logg.Debug("RESULT Success----->" + out_msg);
+        return out_msg;
+    }
+
+    private static SP40LibWrapper.PRTFORM ReceiptForm()
+    {
+        SP40LibWrapper.PRTFORM pForm;
+        pForm = new SP40LibWrapper.PRTFORM();
+        pForm.dwType = (uint)SP40LibWrapper.PRINTFORM.RECEIPT; // (uint)RECEIPT;
+        pForm.dwFont = (uint)SP40LibWrapper.PRINTFONT.CG; // CG;
+        pForm.dwCPI = (uint)SP40LibWrapper.PRINTPITCH.CPI16; //CPI16;
+        pForm.dwLPI = (uint)SP40LibWrapper.PRINTLINE.LPI40; //LPI40;
+        pForm.dwTOF = (uint)SP40LibWrapper.PRINTTOF.TOF120; //  TOF120;
+        pForm.dwLM = (uint)SP40LibWrapper.PRINTLEFT.LM2;
+        pForm.dwLines = 40;
+        return pForm;
+    }
+
+    /// <summary>
+    /// Prints the lines of a transaction receipt in the RECEIPT form, then ejects it. Returns "1",
+    /// or "Error:-" and the printer status name when the port, the load or a line fails.
+    /// </summary>
+    public string PrintReceipt(string[] lines)
+    {
+        Logg.Info("PERISVC--->print_txn_receipt   INFO: Entered");
+        uint ret = PrtOpen("USB001");
+        if (ret == 0 || ret == 11)
+        {
+            ret = PrtLoad();
+        }
+        if (ret == 0)
+        {
+            SP40LibWrapper.PRTFORM pForm = ReceiptForm();
+            PrtSetForm(ref pForm);
+            foreach (string line in lines)
+            {
+                ret = PrtStatus();
+                if (ret != 0)
+                {
+                    break;
+                }
+                byte[] PrintData = Encoding.ASCII.GetBytes(line + "\r\n");
+                ret = PrtWrite(PrintData, Convert.ToUInt32(PrintData.Length));
+                if (ret != 0)
+                {
+                    break;
+                }
+            }
+            PrtEject();
+        }
+        PrtClose();
+        string out_msg = ret == 0 ? "1" : "Error:-" + Get_Error_Code(ret);
+        Logg.Info("PERISVC--->print_txn_receipt   INFO: RESULT ----->" + out_msg);
         return out_msg;
     }
 

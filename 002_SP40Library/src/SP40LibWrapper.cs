@@ -150,6 +150,19 @@ namespace SP40Library
         public static uint PRT_ERR_NOMEMORY = 90;
 
         /// <summary>
+        /// Enum-style names for the form and status values, valued from the constants above where
+        /// one exists.
+        /// </summary>
+        public enum PRINTFORM : uint { RECEIPT = 3 }
+        public enum PRINTFONT : uint { CG = 11 }
+        public enum PRINTPITCH : uint { CPI16 = 16 }
+        public enum PRINTLINE : uint { LPI40 = 40 }
+        public enum PRINTTOF : uint { TOF120 = 120 }
+        public enum PRINTLEFT : uint { LM2 = 2 }
+        public enum PRINTRETVAL : uint { PRT_SUCCESS = 0 }
+        public enum PRINTBARCODERET : uint { PRT_BAR_SUCCESS = 0 }
+
+        /// <summary>
         /// Field order and types must match the native struct. C# structs default to sequential
         /// layout, so reordering or retyping a field shifts every later field the driver reads.
         /// </summary>

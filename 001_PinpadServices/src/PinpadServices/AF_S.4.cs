@@ -14,10 +14,8 @@ namespace PinpadServices
     /// Wraps the pinpad SDK's EMV tag read and always answers with a string: either the tag data or
     /// "Error:-" followed by a code.
     /// </summary>
-    class AF_S
+    partial class AF_S
     {
-        USBSendDataUtil AF_Manager;
-        public static ILog Logg;
 
 
         public string GetEMVTlvData(string Emvtag)

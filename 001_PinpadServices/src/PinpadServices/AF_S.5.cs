@@ -6,10 +6,8 @@ using System.Linq.Expressions;
 
 namespace PinpadServices
 {
-    class AF_S
+    partial class AF_S
     {
-        private USBSendDataUtil AF_Manager;
-        public static ILog Logg;
         /// <summary>
         /// Returns the PIN block only when the device reports "3030"; otherwise an "Error:-"
         /// string: the device code, 300 when not connected, or 106 when any exception occurs.

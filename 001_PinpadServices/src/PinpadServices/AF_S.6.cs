@@ -2,7 +2,6 @@ using System;
 using System.ServiceModel;
 using System.ServiceModel.Web;
 using System.Web;
-using MposApi;
 using System.Diagnostics;
 using Newtonsoft.Json;
 using System.Management;
@@ -19,10 +18,8 @@ namespace PinpadServices
     /// Drives one card read on the pin pad per call and folds every outcome into a string:
     /// "track2|json" on success, otherwise an "Error:-" code.
     /// </summary>
-    class AF_S
+    partial class AF_S
     {
-         private  USBSendDataUtil AF_Manager;
-         public static  log4net.ILog Logg;
 
          public string card_data(string amount,string tnxtype)
          {

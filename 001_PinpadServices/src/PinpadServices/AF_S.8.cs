@@ -1,7 +1,5 @@
 using System;
 using System.IO.Ports;
-using PinpadServices.Common.Enums;
-using PinpadServices.Common.ExceptionHandling;
 using log4net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Bson;
@@ -70,7 +68,7 @@ namespace PinpadServices
                             return "Error:-100";
                         }
                     }
-                    catch (PinpadServices.Common.ExceptionHandling.PinpadNotConnected ex)
+                    catch (PinpadNotConnected ex)
                     {
 
                         Logg.Info("get_info     exc  :  " + ex.Message);
@@ -98,7 +96,7 @@ namespace PinpadServices
                     return "Error:-300";
                 }
             }
-            catch (PinpadServices.Common.ExceptionHandling.PinpadNotConnected ex)
+            catch (PinpadNotConnected ex)
             {
 
                 Logg.Info("get_info     exc  :  " + ex.Message);

@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 using log4net;
 using log4net.Config;
 using System.IO.Ports;
-using MposApi;
 using System.Management;
 using System.Dynamic;
 using Org.BouncyCastle.Pkix;

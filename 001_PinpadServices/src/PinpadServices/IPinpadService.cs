@@ -12,7 +12,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Management;
 
-using MposApi;
 using log4net;
 using log4net.Config;
 using log4net.Repository.Hierarchy;

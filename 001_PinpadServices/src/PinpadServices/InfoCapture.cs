@@ -21,7 +21,7 @@ namespace PinpadServices
         [DataMember]
         public Meta meta = new Meta();
         [DataMember]
-        public Status error = new Status();
+        public error error = new error();
 
     }
 

@@ -346,7 +346,7 @@ namespace PinpadServices
                     }
                     if (isMag == false)
                     {
-                        EmvData emvData = null;
+                        EMVData emvData = null;
                         // The magnetic reader is closed and the chip re-initialised before EMV
                         // processing starts.
                         mag.magClose();

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text;
 using com.pax.mposapi.DataModel;
-using AF.Vendor.Zensavio.PAX;
 using System.IO;
 using System.Web;
 using System.ServiceModel;
@@ -411,7 +410,7 @@ namespace PinpadServices
                 else
                 {
 
-                    EmvData emvData = null;
+                    EMVData emvData = null;
                     String name1 = "";
 
 

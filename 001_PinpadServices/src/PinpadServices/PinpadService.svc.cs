@@ -970,12 +970,12 @@ namespace PinpadServices
         /// <summary>
         /// Process EMV Card
         /// </summary>
-        /// <returns>EmvData</returns>
-        private EmvData emvProc()
+        /// <returns>EMVData</returns>
+        private EMVData emvProc()
         {
             Logg.Info("emvProc: INFO  Entered ##########");
             int ret;
-            EmvData emvData = new EmvData();
+            EMVData emvData = new EMVData();
 
             // Application selection must return 0 before any card data is read. Otherwise only the
             // error code is recorded on the result.

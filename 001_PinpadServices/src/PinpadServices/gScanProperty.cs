@@ -4,8 +4,7 @@ using System.Net.Security;
 using System.IdentityModel.Selectors;
 using System.ServiceModel.Security;
 using Midetia.Banking.WrapperPr2;
-using SP40LibWrapper;
-using AudioSwitcher.AudioApi.CoreAudio;
+using SP40Library;
 using Newtonsoft.Json;
 
 namespace PinpadServices

@@ -8,7 +8,6 @@ using Newtonsoft.Json;
 using System.Net;
 using System.Text;
 using System.Xml;
-using MposApi;
 using Newtonsoft.Json.Linq;
 using System.Linq;
 using System.Threading;
@@ -724,7 +723,7 @@ namespace PinpadServices
 
     class URLBuilder
     {
-        private string CONFIG_FILE = @"C:\\OBDAVIOKioskPinpad\\config\\Config.xml";
+        internal const string CONFIG_FILE = @"C:\\OBDAVIOKioskPinpad\\config\\Config.xml";
 
         public string CHECKVERSION = "CheckVersion";
         public string GETFILEMETA = "GetFileMetaData";
