@@ -237,19 +237,23 @@ namespace com.pax.mposapi
             return 0;
         }
 
-        public void readAppData() { }
+        /// <summary>Reads the card's records; the amount its options ask for comes from the handler.</summary>
+        public void readAppData()
+        {
+            string[] amts = new string[2];
+            handler.onInputAmount(amts);
+            terminalTags[0x9F02] = DeviceSim.Hex((amts[0] ?? "0").PadLeft(12, '0'));
+            terminalTags[0x9F03] = DeviceSim.Hex((amts[1] ?? "0").PadLeft(12, '0'));
+        }
 
         public int cardAuth()
         {
             return 0;
         }
 
-        /// <summary>Asks the handler for the amounts, then stamps the terminal's transaction tags.</summary>
+        /// <summary>Stamps the terminal's transaction tags: the date and the unpredictable number.</summary>
         public int[] startTrans(int amount, int other)
         {
-            string[] amts = new string[2];
-            handler.onInputAmount(amts);
-            terminalTags[0x9F02] = DeviceSim.Hex((amts[0] ?? "0").PadLeft(12, '0'));
             terminalTags[0x9A] = DeviceSim.Hex(DateTime.Now.ToString("yyMMdd"));
             terminalTags[0x9F37] = Guid.NewGuid().ToByteArray().Take(4).ToArray();
             return new[] { 0, 0 };
