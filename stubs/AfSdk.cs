@@ -43,13 +43,21 @@ namespace AF_SDK
             return Reply(tlv.ToString());
         }
 
+        /// <summary>Keeps the given TLVs; a run that is not whole TLVs is refused.</summary>
         public string afSetEMVTlvData(string tlv)
         {
-            foreach (var kv in DeviceSim.ParseTlv(tlv))
+            try
             {
-                setTags[kv.Key] = kv.Value;
+                foreach (var kv in DeviceSim.ParseTlv(tlv))
+                {
+                    setTags[kv.Key] = kv.Value;
+                }
+                return Reply("");
             }
-            return Reply("");
+            catch (ArgumentException)
+            {
+                return JsonConvert.SerializeObject(new { errCode = "3031", data = "" });
+            }
         }
 
         /// <summary>The stand-in holds no DUKPT keys: the track comes back as its hex.</summary>
@@ -81,8 +89,15 @@ namespace AF_SDK
             {
                 setTags[kv.Key] = kv.Value;
             }
-            setTags[0x9F02] = DeviceSim.Hex((amount + "00").PadLeft(12, '0'));
             Dictionary<int, byte[]> tags = DeviceSim.CardTags();
+            byte[] aid;
+            if (card == "chip" && tags.TryGetValue(0x4F, out aid))
+            {
+                setTags[0x9F06] = aid;
+            }
+            setTags[0x9F02] = DeviceSim.Hex((amount + "00").PadLeft(12, '0'));
+            setTags[0x9A] = DeviceSim.Hex(DateTime.Now.ToString("yyMMdd"));
+            setTags[0x9F37] = Guid.NewGuid().ToByteArray().Take(4).ToArray();
             string track = DeviceSim.Get("track2") ?? "";
             string[] fields = track.Split('=');
             byte[] seq;

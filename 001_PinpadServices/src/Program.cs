@@ -23,6 +23,8 @@ namespace PinpadServices
             {
                 WebHttpBinding binding = new WebHttpBinding { ContentTypeMapper = new RawContentTypeMapper(), MaxReceivedMessageSize = 4194304 };
                 host.AddServiceEndpoint(typeof(IPinpadService), binding, "");
+                // As under IIS, where a binding without sessions gives each call its own instance.
+                host.Description.Behaviors.Find<ServiceBehaviorAttribute>().InstanceContextMode = InstanceContextMode.PerCall;
                 host.Open();
                 PinpadService.Logg.Info("PinpadService :  INFO : listening on " + address);
                 Console.WriteLine("PinpadService listening on " + address);
