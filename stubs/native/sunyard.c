@@ -64,9 +64,9 @@ int Sunyard_getDetails(char *details)
     return 1;
 }
 
-/* Swipe: 2, with "1|MSR|PAN|YYMM|track 2 hex|name|PIN block" in reply. Chip: 1, with the card's
-   tags, the amount and date of the request and the PIN block (tag 99) in info. No card: -99; no
-   pad: -123. */
+/* Swipe: 2, with "1|MSR|PAN|YYMM|track 2 hex|name|PIN block" in reply. Chip: 1, with track 2 in
+   reply and the card's tags, the amount and date of the request and the PIN block (tag 99) in
+   info. No card: -99; no pad: -123. */
 int Sunyard_DoTrans(EMVTransInfo *info, int mode, char *reply)
 {
     char line[4096], pin[64], track2[128] = "", track1[128] = "", hex[160] = "";
@@ -111,6 +111,8 @@ int Sunyard_DoTrans(EMVTransInfo *info, int mode, char *reply)
         unsigned char block[32];
         add_tag(info, 0x99, block, hex_to_bytes(pin, block, sizeof block));
     }
+    sim_get("track2", track2, sizeof track2);
+    snprintf(reply, 200, "%s", track2);
     info->ActualCardType = 2;
     info->ErrMsg[0] = '\0';
     return 1;
