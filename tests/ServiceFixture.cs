@@ -21,8 +21,11 @@ public sealed class ServiceFixture : IDisposable
     public string SimFile => Path.Combine(Folder, "pinpad-sim.txt");
     public string PrintedFile => Path.Combine(Folder, "printed.txt");
     public string SerialPort => Path.Combine(Folder, "ttyPINPAD");
+    public string UpdatePort => Path.Combine(Folder, "ttyUPDATE");
+    public string ReceivedFile => Path.Combine(Folder, "received.bin");
+    public string ServedFolder => Path.Combine(Folder, "served");
     private string ConfigFile => Path.Combine(Folder, @"C:\\OBDAVIOKioskPinpad\\config\\Config.xml");
-    private readonly Process service, serialPad;
+    private readonly Process service, serialPad, updatePad, versionServer;
     private static readonly HttpClient http = new HttpClient { Timeout = TimeSpan.FromSeconds(120) };
 
     public ServiceFixture()
@@ -32,7 +35,10 @@ public sealed class ServiceFixture : IDisposable
         string exeDir = Path.Combine(root, "001_PinpadServices/bin", Path.GetFileName(Path.GetDirectoryName(bin)), "net48");
         CopyFolder(Path.Combine(root, "kiosk"), Folder);
         File.WriteAllText(SimFile, "");
+        Directory.CreateDirectory(ServedFolder);
         serialPad = Start("python3", Path.Combine(root, "stubs/serial_pad.py") + " " + SerialPort, null);
+        updatePad = Start("python3", Path.Combine(root, "stubs/update_pad.py") + " " + UpdatePort + " " + ReceivedFile, null);
+        versionServer = Start("python3", Path.Combine(root, "stubs/version_server.py") + " 8734 " + ServedFolder, null);
         service = Start("mono", Path.Combine(exeDir, "PinpadServices.exe"), Path.Combine(exeDir, "libttysignals.so"));
     }
 
@@ -111,6 +117,8 @@ public sealed class ServiceFixture : IDisposable
     {
         service.Kill();
         serialPad.Kill();
+        updatePad.Kill();
+        versionServer.Kill();
         Directory.Delete(Folder, true);
     }
 }

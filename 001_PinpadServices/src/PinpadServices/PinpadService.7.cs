@@ -191,7 +191,8 @@ namespace PinpadServices
                 using (var log = new FileStream(appender.File, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 using (var reader = new StreamReader(log))
                 {
-                    return reader.ReadToEnd();
+                    // The log can hold NULs of device buffers, which the XML reply cannot carry.
+                    return reader.ReadToEnd().Replace("\0", "");
                 }
             }
             catch (Exception e)

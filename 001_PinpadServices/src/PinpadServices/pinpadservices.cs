@@ -498,7 +498,9 @@ namespace PinpadServices
                             {
                                 throw new ArgumentException("Invalid version number.");
                             }
-                            client.DownloadFile("http://unec.edu.az/application/uploads/2014/12/pdf-sample.pdf", target);
+                            URLBuilder versionServer = new URLBuilder();
+                            client.DownloadFile(versionServer.form_req_url(versionServer.GETFILE, devName, VersionNo, Path.GetFileName(target)), target);
+                            filename = target;
                         }
                         
                         Logg.Info("********* Download Finished ********");
@@ -511,7 +513,7 @@ namespace PinpadServices
                     foreach (string fileNewName in System.IO.Directory.GetFiles(@"c:\OBDAVIOKioskPinpad\versionupdater\" + strDeviceName + @"\patch"))
                     {
 
-                        FilesVersionNo = fileNewName.Replace(@"c:\OBDAVIOKioskPinpad\versionupdater\" + strDeviceName + @"\patch\rupaypinpad_v", "");
+                        FilesVersionNo = Path.GetFileName(fileNewName).Replace("rupaypinpad_v", "");
                         FilesVersionNo = FilesVersionNo.Replace(".zip", "");
                         FilesVersionNo = FilesVersionNo.Replace(".agn", "");
                         FilesVersionNo = FilesVersionNo.Replace(".", "");
@@ -705,7 +707,7 @@ namespace PinpadServices
                     // Send the complete file
                     responce = n.sendreq(response, portNo, millisecondsTimeoutSend);
                 }
-                return "True";
+                return responce == "False" ? responce : "True";
             }
             catch (Exception e)
             {
