@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
 using log4net;
@@ -62,15 +63,22 @@ namespace PinpadServices
                     }
                     else if (device == "SUNYARD")
                     {
-                        IntPtr details = System.Runtime.InteropServices.Marshal.AllocHGlobal(30);
-                        if (Sunyard_getDetails(details) == 1)
+                        IntPtr details = Marshal.AllocHGlobal(30);
+                        try
                         {
+                            if (Sunyard_getDetails(details) != 1)
+                            {
+                                throw new PinpadNotConnected();
+                            }
                             // The details read "firmware|serial".
-                            string[] fields = System.Runtime.InteropServices.Marshal.PtrToStringAnsi(details).Split('|');
+                            string[] fields = Marshal.PtrToStringAnsi(details).Split('|');
                             info.detail.peri_app.ver = fields[0];
                             info.detail.peri_app.id = fields[1];
                         }
-                        System.Runtime.InteropServices.Marshal.FreeHGlobal(details);
+                        finally
+                        {
+                            Marshal.FreeHGlobal(details);
+                        }
                     }
                 }
                 info.error = statusOf(info.detail.peri_app.id ?? "");
@@ -136,11 +144,12 @@ namespace PinpadServices
         {
             Logg.Info("print_txn_receipt :  INFO : Entered");
             JObject req = readRequest(parameters);
-            if (req == null || req["receipt"] == null)
+            JArray receipt = req == null ? null : req["receipt"] as JArray;
+            if (receipt == null)
             {
                 return "Error:-304";
             }
-            return new TvsPassbook().PrintReceipt(req["receipt"].Select(line => (string)line).ToArray());
+            return new TvsPassbook().PrintReceipt(receipt.Select(line => (string)line).ToArray());
         }
 
         public string update_peri_app(Stream parameters)
