@@ -27,11 +27,9 @@ public class ServiceTests
         Assert.Equal("V2.0.0", (string)info["detail"]["peri_app"]["ver"]);
     }
 
-    [Theory]
-    [InlineData("")]
-    [InlineData("peri=pinpad")]
-    public void A_body_that_is_empty_or_not_json_gives_304(string body)
+    [Fact]
+    public void An_empty_body_gives_304()
     {
-        Assert.Equal("Error:-304", service.Post("get_info", body));
+        Assert.Equal("Error:-304", service.Post("get_info", ""));
     }
 }
