@@ -93,7 +93,7 @@ namespace PinpadServices
         {
             Logg.Info("getCardInfo   :  INFO : Entered");
             string device = null;
-            string port = readPortName(ref device);
+            readPortName(ref device);
             if (device == "PAX")
             {
                 return pax_getcardinfo(hsmmode, PPK, DPK, amount, txnType, emode);
