@@ -131,17 +131,21 @@ namespace com.pax.mposapi
             return DeviceSim.Get("card") == "swipe";
         }
 
-        /// <summary>The tracks as read; the stand-in has no key store, so every mode gives the track bytes.</summary>
+        /// <summary>
+        /// The tracks as read, null for a track the card lacks; the stand-in has no key store, so
+        /// every mode gives the track bytes.
+        /// </summary>
         public TrackData magRead(EncryptionMode mode, byte keyIdx)
         {
             if (!magSwiped())
             {
                 throw new MagException(0xE0005);
             }
+            string track1 = DeviceSim.Get("track1"), track2 = DeviceSim.Get("track2");
             return new TrackData
             {
-                track1 = Encoding.ASCII.GetBytes(DeviceSim.Get("track1") ?? ""),
-                track2 = Encoding.ASCII.GetBytes(DeviceSim.Get("track2") ?? "")
+                track1 = track1 == null ? null : Encoding.ASCII.GetBytes(track1),
+                track2 = track2 == null ? null : Encoding.ASCII.GetBytes(track2)
             };
         }
     }

@@ -5,7 +5,8 @@ Opens a pseudo-terminal, links its device to the path given as the first argumen
 Config.xml names) and answers form_Req_Msg's frames -- STX, FS, "msgId|mode|PPK|DPK|eMode|extra",
 ETX, two-digit LRC -- framed the same way. The card and the PIN blocks entered come from the
 PINPAD_SIM file, read for each request. A reply is a three-digit count and the '|' fields, or "0"
-and an error code: 104 no card, 107 new PIN same as old, 108 confirm PIN differs.
+and an error code: 104 no card, 107 new PIN same as old, 108 confirm PIN differs. A line
+"lrc=HH" makes the pad send HH as the LRC, as a reply garbled on the line would carry.
 """
 import os
 import sys
@@ -73,7 +74,7 @@ def main():
         body = pending[start + 2:end]
         pending = pending[end + 3:]
         reply = answer(body).encode("ascii")
-        os.write(master, STX + FS + reply + ETX + lrc(reply))
+        os.write(master, STX + FS + reply + ETX + sim().get("lrc", lrc(reply).decode()).encode("ascii"))
 
 
 if __name__ == "__main__":

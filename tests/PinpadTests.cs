@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Xunit;
 
@@ -89,6 +90,27 @@ public class PinpadTests
         Assert.Equal(new[] { Pin, NewPin }, fields.Skip(6).Take(2));
     }
 
+    [Fact]
+    public void A_serial_pad_reply_whose_lrc_does_not_match_is_refused()
+    {
+        Assert.Equal("Error:-110", ReadCard("ICT220", Swipe, "0", "3", "#", "lrc=00"));
+    }
+
+    [Fact]
+    public void No_card_presented_within_the_minute_times_out_with_106()
+    {
+        Assert.Equal("Error:-106", ReadCard("PAX", Swipe, "0", "0", "#", "card=none"));
+    }
+
+    [Theory]
+    [InlineData("swipe", "track1=")]
+    [InlineData("chip", "tlv.5F20=")]
+    public void A_card_without_track_1_or_a_cardholder_name_is_not_read(string presented, string missing)
+    {
+        string[] card = (presented == "swipe" ? Swipe : ChipCard().Split('\n')).Where(l => !l.StartsWith(missing)).ToArray();
+        Assert.Equal("Error:-104", ReadCard("PAX", card, "0"));
+    }
+
     [Theory]
     [InlineData("PAX", Pin + "," + Pin, "Error:-107")]
     [InlineData("PAX", Pin + "," + NewPin + "," + Pin, "Error:-108")]
@@ -108,20 +130,23 @@ public class PinpadTests
     }
 
     [Theory]
-    [InlineData("0356", "Error:-241")]
-    [InlineData("0840", "Error:-104")]
-    public void The_application_usage_control_refuses_a_card_not_valid_for_cash(string cardCountry, string error)
+    [InlineData("0000", "0356", "1", "Error:-241")]
+    [InlineData("0000", "0840", "1", "Error:-104")]
+    [InlineData("", "0356", "0", "Error:-106")]
+    public void The_application_usage_control_refuses_a_card_not_valid_for_cash_or_unreadable(string auc, string cardCountry, string flag, string error)
     {
-        Assert.Equal(error, ReadCard("PAX", ChipCard("0000", cardCountry).Split('\n'), "0"));
+        Assert.Equal(error, ReadCard("PAX", ChipCard(auc, cardCountry).Split('\n'), "0", flag));
     }
 
     [Theory]
-    [InlineData("301231", "9F0902008C")]
-    [InlineData("201231", "9F09020064")]
-    public void An_expired_card_sends_terminal_version_0064(string expiry, string version)
+    [InlineData("PAX", 48, "9F0902008C")]
+    [InlineData("PAX", -72, "9F09020064")]
+    [InlineData("AF60S", 0, "9F0902008C")]
+    public void An_expired_card_sends_terminal_version_0064(string model, int months, string expiresIn)
     {
-        string[] fields = ReadCard("PAX", ChipCard(expiry: expiry).Split('\n'), "0").Split('|');
-        Assert.Contains(version, fields[8]);
+        string expiry = DateTime.Now.AddMonths(months).ToString("yyMM");
+        string[] fields = ReadCard(model, ChipCard(expiry: expiry + "28").Split('\n'), "0", "1", "#", "track2=4111111111111111=" + expiry + "1010000000000000").Split('|');
+        Assert.Contains(expiresIn, fields[8]);
     }
 
     [Theory]
@@ -136,13 +161,14 @@ public class PinpadTests
     }
 
     [Theory]
-    [InlineData("AF60S")]
-    [InlineData("SUNYARD")]
-    public void A_key_that_is_not_32_characters_is_not_loaded(string model)
+    [InlineData("AF60S", "2", "0123456789ABCDEF")]
+    [InlineData("SUNYARD", "2", "0123456789ABCDEF")]
+    [InlineData("SUNYARD", "5", Key)]
+    public void A_key_that_is_not_32_characters_or_has_no_slot_is_not_loaded(string model, string index, string key)
     {
         service.Pad(model);
         service.Sim("pinpad=" + model);
-        Assert.Equal("0", service.Post("load_device_key", "{\"index\":\"2\",\"key\":\"0123456789ABCDEF\"}"));
+        Assert.Equal("0", service.Post("load_device_key", "{\"index\":\"" + index + "\",\"key\":\"" + key + "\"}"));
     }
 
     [Fact]

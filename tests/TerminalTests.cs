@@ -1,3 +1,5 @@
+using System.IO;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -30,6 +32,18 @@ public class TerminalTests
         Assert.Equal("1", service.Post("del_GUID", "{}"));
         Assert.Equal("0", service.Post("del_GUID", "{}"));
         Assert.NotEqual(guid, Guid());
+    }
+
+    [Fact]
+    public void A_kept_guid_shorter_than_the_machine_hash_leaves_the_rest_of_the_hash_in_the_unique_id()
+    {
+        string[] uniqueIds = new[] { 64, 32 }.Select(digits =>
+        {
+            File.WriteAllText(Path.Combine(service.Folder, @"C:\OBDAVIOKioskPinpad\config\GUID.txt"), new string('0', digits) + "|");
+            return (string)JObject.Parse(service.Post("get_status", "{}"))["data"]["unique_id"];
+        }).ToArray();
+        service.Post("del_GUID", "{}");
+        Assert.Equal(uniqueIds[0], uniqueIds[1]);
     }
 
     [Fact]

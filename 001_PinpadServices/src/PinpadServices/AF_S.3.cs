@@ -108,7 +108,7 @@ namespace PinpadServices
 
                     // 9F15 is set before the ICC tags are read, so the later tag reads see this
                     // value.
-                    SetEMVTlvData("9F156012");
+                    SetEMVTlvData("9F15026012");
                     String dataaf91 = GetEMVTlvData("91");
                     Logg.Info("afs 91 get value " + dataaf91.Length);
                     String dataaf9f40 = GetEMVTlvData("9F40");
@@ -309,11 +309,9 @@ namespace PinpadServices
             {
                 DateTime dt = new DateTime();
                 dt = DateTime.Now;
-                String dtstr = dt.ToString("yyMMdd");
-                // This is a string comparison, not a date comparison. With a 4-character yyMM
-                // expiry such as "2612" and today "260315", "2612" sorts after "2603..." and the
-                // card is not expired. A card expiring in the current month sorts before today's
-                // string, because the 4-character value is a prefix of it.
+                String dtstr = dt.ToString("yyMM");
+                // This is a string comparison of the 4-character yyMM expiry with this month, so
+                // a card stays valid until the end of its expiry month.
                 if (cardDate.CompareTo(dtstr) >= 0)
                 {
                     return false;

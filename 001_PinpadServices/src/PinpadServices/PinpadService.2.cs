@@ -907,7 +907,7 @@ namespace PinpadServices
                 return "0";
 
             }
-            return "1";
+            return "0";
         }
 
     }

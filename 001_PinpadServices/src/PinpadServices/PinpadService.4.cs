@@ -159,12 +159,13 @@ namespace PinpadServices
                         // d5. With the one-second sleep, the check runs at most about once a
                         // second.
                         d2 = (hr1 * 3600 * 1000) + (d3 * 60 * 1000) + d4 * 1000 + d1;
-                        // On timeout the loop only breaks. isMag stays false, so execution falls
-                        // into the chip branch even when no card was presented.
+                        // On timeout no card was presented: the reader is closed and -106 is
+                        // returned, as for a PIN timeout.
                         if (d2 >= d5)
                         {
                             ui.scrShowText("%P1400%F1Timed Out%P1410");
-                            break;
+                            mag.magClose();
+                            return "Error:-106";
                         }
                     }
                     ui.scrCls();
@@ -614,26 +615,29 @@ namespace PinpadServices
                             }
                             panseqno = emvData2.getApplicationPANsequencenumber();
                             chipdata = frameChipData(emvData2);
-                            // A failure anywhere in this try leaves panseqno, chipdata and msk_pan
-                            // unset, yet the method still returns success below.
+                            // A failure anywhere in this try gives -106, as on the card read.
                             if ((hsmmode == "1") || (hsmmode == "3"))
                                 msk_pan = (cardno.Substring(0, 6) + "X".PadLeft(cardno.Length - 10, 'X')) + cardno.Substring(cardno.Length - 4);
                         }
                         catch (ArgumentException ex)
                         {
                             Logg.Info(ex.Message);
+                            return "Error:-106";
                         }
                         catch (IOException ex)
                         {
                             Logg.Info(ex.Message);
+                            return "Error:-106";
                         }
                         catch (System.SystemException ex)
                         {
                             Logg.Info(ex.Message);
+                            return "Error:-106";
                         }
                         catch (Exception ex)
                         {
                             Logg.Info(ex.Message);
+                            return "Error:-106";
                         }
 
                         if (Pin_flag == "2" || Pin_flag == "3")

@@ -188,7 +188,7 @@ namespace PinpadServices
                     if (hsmmode == "0" || hsmmode == "2")
                     {
                         track_clr = mag.magRead(com.pax.mposapi.DataModel.EncryptionMode.NONE, 0);
-                        Logg.Debug("pax_getcardinfo:  INFO : " + "Track 1 len" + track_clr.track1.Length);
+                        Logg.Debug("pax_getcardinfo:  INFO : " + "Track 1 len" + (track_clr.track1 == null ? 0 : track_clr.track1.Length));
                         if (track_clr.track1 == null)
                         {
                             Logg.Info("pax_getcardinfo:  ERR  : " + "Track 1 is Empty");
@@ -200,7 +200,7 @@ namespace PinpadServices
                         // at the PAN.
                         track1_data = track1_data.Substring(1);
 
-                        Logg.Debug("pax_getcardinfo:  INFO : Track 2 len" + track_clr.track2.Length);
+                        Logg.Debug("pax_getcardinfo:  INFO : Track 2 len" + (track_clr.track2 == null ? 0 : track_clr.track2.Length));
                         if (track_clr.track2 == null)
                         {
                             Logg.Info("pax_getcardinfo:  ERR  : " + "Track 2 is Empty");
@@ -260,7 +260,7 @@ namespace PinpadServices
                         // Mode "1" reads tracks encrypted under TDK index 3. Track 2 is kept as
                         // raw hex and is not decoded to ASCII.
                         track_bcd = mag.magRead(com.pax.mposapi.DataModel.EncryptionMode.TDK, 3);
-                        Logg.Debug("pax_getcardinfo:  INFO : " + "Track 1 len" + track_bcd.track1.Length);
+                        Logg.Debug("pax_getcardinfo:  INFO : " + "Track 1 len" + (track_bcd.track1 == null ? 0 : track_bcd.track1.Length));
                         if (track_bcd.track1 == null)
                         {
                             Logg.Info("pax_getcardinfo:  ERR  : " + "Track 1 is Empty");
@@ -270,7 +270,7 @@ namespace PinpadServices
                         string track1_data = Encoding.ASCII.GetString(track_bcd.track1);
                         track1_data = track1_data.Substring(1);
 
-                        Logg.Debug("pax_getcardinfo:  INFO : " + "Track 2 len" + track_bcd.track2.Length);
+                        Logg.Debug("pax_getcardinfo:  INFO : " + "Track 2 len" + (track_bcd.track2 == null ? 0 : track_bcd.track2.Length));
                         if (track_bcd.track2 == null)
                         {
                             Logg.Info("pax_getcardinfo:  ERR  : " + "Track 2 is Empty");
@@ -309,7 +309,7 @@ namespace PinpadServices
                         // Mode "3" reads tracks with TDES at index 3 and handles them the same way
                         // as mode "1".
                         track = mag.magRead(com.pax.mposapi.DataModel.EncryptionMode.TDES, 3);
-                        Logg.Debug("pax_getcardinfo:  INFO : " + "Track 1 len" + track.track1.Length);
+                        Logg.Debug("pax_getcardinfo:  INFO : " + "Track 1 len" + (track.track1 == null ? 0 : track.track1.Length));
                         if (track.track1 == null)
                         {
                             Logg.Info("pax_getcardinfo:  ERR  : " + "Track 1 is Empty");
@@ -320,7 +320,7 @@ namespace PinpadServices
                         track1_data = track1_data.Substring(1);
 
 
-                        Logg.Debug("pax_getcardinfo:  INFO : " + "Track 2 len" + track.track2.Length);
+                        Logg.Debug("pax_getcardinfo:  INFO : " + "Track 2 len" + (track.track2 == null ? 0 : track.track2.Length));
                         if (track.track2 == null)
                         {
                             Logg.Info("pax_getcardinfo:  ERR  : " + "Track 2 is Empty");
@@ -402,6 +402,7 @@ namespace PinpadServices
                         track2data = null;
                         expdt = null;
                         msk_pan = null;
+                        cardno = null;
                         return responseMessage;
 
                     }

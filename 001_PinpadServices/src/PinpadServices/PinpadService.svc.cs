@@ -830,14 +830,14 @@ namespace PinpadServices
         public string checkLRC(string response)
         {
             string calculateLRC = null;
-            // Compares the last single character of the response with the two-character sum. The
+            // Compares the last two characters of the response with the two-character sum. The
             // sum is taken from index 2 and leaves out the last 3 characters as well as the first
             // 2. The response must be at least 5 chars long, or Substring throws.
-            string hostLRC = response.Substring(response.Length - 1, 1);
+            string hostLRC = response.Substring(response.Length - 2, 2);
             calculateLRC = ucGetLRC(response.Substring(2, response.Length - 5));
             if (hostLRC != calculateLRC)
             {
-                response = "0";
+                return "0";
             }
             return "1";
             
@@ -1021,9 +1021,10 @@ namespace PinpadServices
                     Logg.Info(e5.StackTrace);
                 }
 
-                // 24352 = 0x5F20 (the cardholder name) and 90 = 0x5A (the PAN). These two reads
-                // are not guarded, so a missing tag throws out of emvProc.
-                emvData.setCardHolderName(Encoding.ASCII.GetString(emv.getTLVData(24352, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x03).data));
+                // 24352 = 0x5F20 (the cardholder name) and 90 = 0x5A (the PAN). The name is optional
+                // on a card: when it is missing the name stays null, which the callers refuse.
+                data = emv.getTLVData(24352, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x03).data;
+                emvData.setCardHolderName(data == null ? null : Encoding.ASCII.GetString(data));
                 // The PAN is converted nibble by nibble, so a trailing pad nibble F comes through
                 // as the character 'F'.
                 emvData.setPan(bcdtostring1(emv.getTLVData(90, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x03).data));

@@ -651,19 +651,19 @@ namespace PinpadServices
                             break;
                         }
                         // delete old tempBuff file if it exist.
-                        if (File.Exists(@"C:\OBDAVIO\VersionUpdater\tempBuff." + pkgtype))
+                        if (File.Exists(@"C:\OBDAVIOKioskPinpad\versionupdater\tempBuff." + pkgtype))
                         {
-                            File.Delete(@"C:\OBDAVIO\VersionUpdater\tempBuff." + pkgtype);
+                            File.Delete(@"C:\OBDAVIOKioskPinpad\versionupdater\tempBuff." + pkgtype);
                         }
 
                         //  Create a new file
-                        StreamWriter sw = new StreamWriter(@"C:\OBDAVIO\VersionUpdater\tempBuff." + pkgtype, true);
+                        StreamWriter sw = new StreamWriter(@"C:\OBDAVIOKioskPinpad\versionupdater\tempBuff." + pkgtype, true);
                         if (responce == "0")
                             sw.Write(chunks + "|");
 
                         sw.Close();
 
-                        FileStream fs = new FileStream(@"C:\OBDAVIO\VersionUpdater\tempBuff." + pkgtype, FileMode.Append);
+                        FileStream fs = new FileStream(@"C:\OBDAVIOKioskPinpad\versionupdater\tempBuff." + pkgtype, FileMode.Append);
                         // Start writing bytes from the buffer.
 
                         if (Convert.ToInt32(chunks) - Convert.ToInt32(responce) < limit)
@@ -675,7 +675,7 @@ namespace PinpadServices
                         fs.Close();
 
                         // Read the data from file to display
-                        response = File.ReadAllBytes(@"C:\OBDAVIO\VersionUpdater\tempBuff." + pkgtype);
+                        response = File.ReadAllBytes(@"C:\OBDAVIOKioskPinpad\versionupdater\tempBuff." + pkgtype);
                         // Send the complete file
                         responce = n.sendreq(response, portNo, millisecondsTimeoutSend);
                     }

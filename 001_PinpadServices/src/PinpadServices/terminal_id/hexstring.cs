@@ -33,6 +33,8 @@ namespace PinpadServices.terminal_id
 			int lengthLeft = Math.Min(LHS._data.Length, RHS._data.Length);
 
 			byte[] data = new byte[lengthRight];
+			// The longer operand's trailing bytes are kept as they are.
+			Array.Copy(LHS._data.Length > RHS._data.Length ? LHS._data : RHS._data, data, lengthRight);
 
 			for (var i = 0; i < lengthLeft; i++)
 			{

@@ -1270,7 +1270,7 @@ ECC  Arguments for printer quality mode
     
         public bool PrintImage(string NomeFile)
         {
-            if (PrtWriteBmpFromFile( "USB01", NomeFile, 0) != (Int16)PR2_ErrorCode.PR_OK) return false;
+            if (PrtWriteBmpFromFile(gPort.Global, NomeFile, 0) != (Int16)PR2_ErrorCode.PR_OK) return false;
             PrtOutput(gPort.Global, 1);
 
             return true;
