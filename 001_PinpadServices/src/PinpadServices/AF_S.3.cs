@@ -121,10 +121,9 @@ namespace PinpadServices
                     // + appversion form a complete TLV, e.g. "9F0802008C" becomes "9F0902008C".
                     string appversion = appvertion?.ToString().Substring(4);
                     string AppVersionsubstrr = appvertion?.ToString().Substring(6);
-                    // mAIDVersion is read as rows "AID~version" separated by '|'. A list without
-                    // any '|' is skipped entirely. A row without '~' throws, and the outer catch
-                    // turns that into Error:-104.
-                    if (mAIDVersion!=null && mAIDVersion.Length > 0 && mAIDVersion.Contains("|"))
+                    // mAIDVersion is read as rows "AID~version" separated by '|'. A row without
+                    // '~' throws, and the outer catch turns that into Error:-104.
+                    if (mAIDVersion!=null && mAIDVersion.Length > 0)
                     {
                         foreach (string aidrow in mAIDVersion.Split(new char[] { '|' }))
                         {

@@ -59,6 +59,10 @@ namespace PinpadServices
                         det_str = splitdet_str[1].Substring(splitdet_str[1].Length - 8, 8);
                     }
                 }
+                else
+                {
+                    return "0";
+                }
             }
             catch (PinpadNotConnected e)
             {
@@ -89,6 +93,10 @@ namespace PinpadServices
                 Logg.Info("Func_getcardinfo  : ERR: [" + e.Message + "]");
                 return "0";
 
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(ptrout);
             }
 
             EMVTransInfo emvtransinfo = new EMVTransInfo();
@@ -801,6 +809,10 @@ namespace PinpadServices
                 return "Error:-106";
 
             }
+            finally
+            {
+                Marshal.FreeHGlobal(ptrin);
+            }
 
             return "0";
         }
@@ -906,6 +918,10 @@ namespace PinpadServices
                 Logg.Info("Func_loadkey   : ERR  : [" + e.Message + "]");
                 return "0";
 
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(ptrin);
             }
             return "0";
         }

@@ -236,7 +236,7 @@ namespace PinpadServices
                     // Only in mode 2 is the fifth field (track data) Base64-encoded from its UTF-8
                     // bytes. Every field, including the last, is followed by "|", so "a|b|c|d|t"
                     // becomes "a|b|c|d|<base64 of t>|".
-                    if(hsmMode == "2") 
+                    if(iHsmMode == 2) 
                     {
                          string[] param = retstring.Split('|');
                         string val = null;

@@ -88,8 +88,7 @@ namespace PinpadServices
                     d3 = Convert.ToUInt32(date.Minute);
                     // d5 is the deadline as milliseconds since midnight, 60 seconds past the
                     // start. At 10:15:30.250 it is 36,930,250 + 60,000 = 36,990,250. A wait that
-                    // crosses midnight makes d2 restart near zero, so the loop then runs on past
-                    // the minute.
+                    // crosses midnight adds a day to d2, so the minute still ends it.
                     d5 = (hr * 3600 * 1000) + (d3 * 60 * 1000) + d4 * 1000 + d1 + 60000;
                     // The loop polls swipe first, then chip. A swipe seen in the same pass as an
                     // inserted card wins, and the card is read as magnetic.
@@ -159,6 +158,8 @@ namespace PinpadServices
                         // d5. With the one-second sleep, the check runs at most about once a
                         // second.
                         d2 = (hr1 * 3600 * 1000) + (d3 * 60 * 1000) + d4 * 1000 + d1;
+                        if (d2 < d5 - 60000)
+                            d2 += 24 * 3600 * 1000;
                         // On timeout no card was presented: the reader is closed and -106 is
                         // returned, as for a PIN timeout.
                         if (d2 >= d5)
@@ -344,6 +345,7 @@ namespace PinpadServices
                                 return "Error:-108";
                             }
                         }
+                        mag.magClose();
                     }
                     if (isMag == false)
                     {
@@ -455,10 +457,9 @@ namespace PinpadServices
                         string[] Iso2Fields = emvData.getEncryptedTrack2().Split('=');
                         cardno = Iso2Fields[0];
 
-                        // mAIDVersion holds entries of the form AID~version separated by '|'. A
-                        // list with a single entry and no '|' is skipped, so the default is used.
-                        // An entry without '~' throws IndexOutOfRange here.
-                        if (mAIDVersion != null && mAIDVersion.Length > 0 && mAIDVersion.Contains("|"))
+                        // mAIDVersion holds entries of the form AID~version separated by '|'. An
+                        // entry without '~' throws IndexOutOfRange here.
+                        if (mAIDVersion != null && mAIDVersion.Length > 0)
                         {
                             foreach (string s1 in mAIDVersion.Split('|'))
                             {

@@ -169,8 +169,10 @@ namespace PinpadServices
                     uint uMinutes1 = Convert.ToUInt32(DateTime.Now.Minute);
                     // uint conversion
                     uint swipe_time_out1 = (uHours1 * 3600 * 1000) + (uMinutes1 * 60 * 1000) + (uSeconds1 * 1000) + uMilliSeconds1;
-                    // Both values are milliseconds since local midnight, so the comparison only
-                    // works while the wait stays on the same day.
+                    // Both values are milliseconds since local midnight; a wait that crosses
+                    // midnight adds a day to the current time, so the minute still ends it.
+                    if (swipe_time_out1 < swipe_time_out - 60000)
+                        swipe_time_out1 += 24 * 3600 * 1000;
                     if (swipe_time_out1 >= swipe_time_out)
                     {
                         ui.scrShowText("%P1400%F1Timed Out%P1410");
@@ -532,9 +534,8 @@ namespace PinpadServices
 
                         string[] tmp2 = emvData.getEncryptedTrack2().Split('=');
                         cardno = tmp2[0];
-                        // mAIDVersion holds entries like "AID~version" separated by '|'. It is
-                        // only scanned when it contains at least one '|'.
-                        if (mAIDVersion != null && mAIDVersion.Length > 0 && mAIDVersion.Contains("|"))
+                        // mAIDVersion holds entries like "AID~version" separated by '|'.
+                        if (mAIDVersion != null && mAIDVersion.Length > 0)
                         {
                             foreach (string aidversion in mAIDVersion.Split('|'))
                             {

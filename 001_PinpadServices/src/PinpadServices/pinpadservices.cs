@@ -663,16 +663,18 @@ namespace PinpadServices
 
                         sw.Close();
 
-                        FileStream fs = new FileStream(@"C:\OBDAVIOKioskPinpad\versionupdater\tempBuff." + pkgtype, FileMode.Append);
-                        // Start writing bytes from the buffer.
+                        using (FileStream fs = new FileStream(@"C:\OBDAVIOKioskPinpad\versionupdater\tempBuff." + pkgtype, FileMode.Append))
+                        {
+                            // Start writing bytes from the buffer.
 
-                        if (Convert.ToInt32(chunks) - Convert.ToInt32(responce) < limit)
-                            fs.Write(fileNameBuff, Convert.ToInt32(responce), (Convert.ToInt32(chunks) - Convert.ToInt32(responce)));
-                        else
-                            fs.Write(fileNameBuff, Convert.ToInt32(responce), limit);
+                            if (Convert.ToInt32(chunks) - Convert.ToInt32(responce) < limit)
+                                fs.Write(fileNameBuff, Convert.ToInt32(responce), (Convert.ToInt32(chunks) - Convert.ToInt32(responce)));
+                            else
+                                fs.Write(fileNameBuff, Convert.ToInt32(responce), limit);
 
 
-                        fs.Close();
+                            fs.Close();
+                        }
 
                         // Read the data from file to display
                         response = File.ReadAllBytes(@"C:\OBDAVIOKioskPinpad\versionupdater\tempBuff." + pkgtype);
