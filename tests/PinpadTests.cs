@@ -142,11 +142,11 @@ public class PinpadTests
     [InlineData("PAX", 48, "9F0902008C")]
     [InlineData("PAX", -72, "9F09020064")]
     [InlineData("AF60S", 0, "9F0902008C")]
-    public void An_expired_card_sends_terminal_version_0064(string model, int months, string expiresIn)
+    public void An_expired_card_sends_terminal_version_0064(string model, int months, string version)
     {
         string expiry = DateTime.Now.AddMonths(months).ToString("yyMM");
         string[] fields = ReadCard(model, ChipCard(expiry: expiry + "28").Split('\n'), "0", "1", "#", "track2=4111111111111111=" + expiry + "1010000000000000").Split('|');
-        Assert.Contains(expiresIn, fields[8]);
+        Assert.Contains(version, fields[8]);
     }
 
     [Theory]
