@@ -32,7 +32,7 @@ public sealed class ServiceFixture : IDisposable
     {
         string bin = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/');
         string root = Path.GetFullPath(Path.Combine(bin, "../../../.."));
-        string exeDir = Path.Combine(root, "001_PinpadServices/bin", Path.GetFileName(Path.GetDirectoryName(bin)), "net48");
+        string exeDir = Path.Combine(root, "PinpadServices/bin", Path.GetFileName(Path.GetDirectoryName(bin)), "net48");
         CopyFolder(Path.Combine(root, "kiosk"), Folder);
         File.WriteAllText(SimFile, "");
         Directory.CreateDirectory(ServedFolder);
