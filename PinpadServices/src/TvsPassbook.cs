@@ -35,7 +35,7 @@ internal class TvsPassbook
     {
         uint res = 0;
         string serno = "";
-        uint outlen = Convert.ToUInt32(10);
+        uint outlen = 10;
         byte[] stsinfo = new byte[80];
         Array.Clear(stsinfo, 0, stsinfo.Length);
         res = SP40LibWrapper.PrtGetId(stsinfo, ref outlen);
@@ -62,21 +62,21 @@ internal class TvsPassbook
         return arr_size;
     }
 
-    private static uint getUintValue(string dipslayText)
+    private static uint getUintValue(string displayText)
     {
-        Console.WriteLine(dipslayText);
+        Console.WriteLine(displayText);
         int SerialPortNumber = int.Parse(Console.ReadLine());
         Console.WriteLine("You entered {0}", SerialPortNumber);
         var i = Convert.ToUInt32(SerialPortNumber);
         return i;
     }
 
-    private static int getIntValue(string dipslayText)
+    private static int getIntValue(string displayText)
     {
-        Console.WriteLine(dipslayText);
+        Console.WriteLine(displayText);
         int SerialPortNumber = int.Parse(Console.ReadLine());
         Console.WriteLine("You entered {0}", SerialPortNumber);
-        int i = (int)Convert.ToInt32(SerialPortNumber);
+        int i = Convert.ToInt32(SerialPortNumber);
         return i;
     }
 
@@ -550,7 +550,7 @@ internal class TvsPassbook
             {
                 var highchar = byte.Parse(hexStr.Substring(2 * i, 1), NumberStyles.HexNumber);
                 var lowchar = byte.Parse(hexStr.Substring((2 * i) + 1, 1), NumberStyles.HexNumber);
-                int intVal = (int)((highchar << 4) | (lowchar));
+                int intVal = (highchar << 4) | lowchar;
                 bytes[i] = (byte)intVal;
             }
             return bytes;

@@ -27,13 +27,13 @@ namespace PinpadServices
             string tlv_8A = null;
             string Tag_Values_91_8A = null;
             string hex_de39 = null;
-            string tag_8A_value;
+            string tag_91_value;
             // This branch does not return; an empty or "000" input still reaches the split below,
             // which then fails on values[1].
             if (arpc == null || arpc.Trim().Length == 0 || arpc.Equals("000"))
             {
                 Logg.Info("get_status_emvtxn : INFO : ARPC is null");
-                tag_8A_value = "";
+                tag_91_value = "";
                 tagvalue = "00000000000000000000";
             }
             string[] values = arpc.Split(new char[] { '|' });
@@ -60,8 +60,8 @@ namespace PinpadServices
                     // The length byte is hex and counts bytes, so "0A" gives 10 bytes, which is 20
                     // hex characters.
                     int length = Convert.ToInt32(arpc.Substring(2, 2), 16);
-                    tag_8A_value = value.Substring(0, length * 2);
-                    tlv_91 += tag_8A_value;
+                    tag_91_value = value.Substring(0, length * 2);
+                    tlv_91 += tag_91_value;
                     Logg.Info("get_status_emvtxn : INFO : tlv_91 :" + tlv_91.Length);
                     tagvalue.Replace(tlv_91, "");
                 }
@@ -101,7 +101,7 @@ namespace PinpadServices
                                 tag_9F1E = "9F1E08" + tag_9F1E;
                                 Logg.Debug("af_getcardinfo:  INFO  : Setting 9F1E " + tag_9F1E.Length);
                             }
-                            return "TXN_REVERSAL|" + GetEMVTlvData(alltags1).ToString() + tag_9F1E + GetEMVTlvData(alltags2).ToString();        
+                            return "TXN_REVERSAL|" + GetEMVTlvData(alltags1) + tag_9F1E + GetEMVTlvData(alltags2);        
                         }
                         else
                         {

@@ -25,30 +25,29 @@ namespace PinpadServices
                 {
                     try
                     {
-                        string mk = key;
-                        // The first argument to afUpdateMasterKey is always 1 here; only the slot
-                        // n changes.
-                        int m = Int32.Parse("1");
+                        // The key type passed to afUpdateMasterKey is always 1 here; only the slot
+                        // changes.
+                        int keyType = 1;
                         // A non-numeric index throws FormatException, which none of these catch
                         // clauses take, so it goes to the caller; af_load_key catches it through
                         // SystemException and returns "0".
-                        int n = Int32.Parse(index);
+                        int keyIndex = Int32.Parse(index);
                         // The result is dynamic, so errCode and responseCode are looked up at
                         // runtime. If errCode is absent it reads as null, the "3030" test fails,
                         // and the call returns "Error:-100".
-                        dynamic j = JsonConvert.DeserializeObject((AF_Manager.afUpdateMasterKey(mk, m, n)));
-                        Logg.Info("enter into Woking_key_injection:- " + j.errCode);
-                        Logg.Debug("enter into Af60s Master_key_injection:- " + j.errCode);
+                        dynamic response = JsonConvert.DeserializeObject(AF_Manager.afUpdateMasterKey(key, keyType, keyIndex));
+                        Logg.Info("enter into Woking_key_injection:- " + response.errCode);
+                        Logg.Debug("enter into Af60s Master_key_injection:- " + response.errCode);
                         // Only errCode "3030" counts as success. In that case responseCode is
                         // passed up unchanged, and af_load_key treats only "1000" as loaded.
-                        if ((j.errCode == "3030") == true)
+                        if ((response.errCode == "3030") == true)
                         {
-                            Logg.Info("get response code     :  INFO : " + j.responseCode);
-                            return j.responseCode;
+                            Logg.Info("get response code     :  INFO : " + response.responseCode);
+                            return response.responseCode;
                         }
                         else
                         {
-                            Logg.Info("get response code     :  INFO : " + j.errMsg);
+                            Logg.Info("get response code     :  INFO : " + response.errMsg);
                             return "Error:-100";
                         }
                     }

@@ -82,7 +82,7 @@ namespace PinpadServices
                         Logg.Debug("encrypeted opbufferpin. " + RawCardPIN.Length);
                         // The PIN block is sent in upper case. It stays empty if the PIN JSON has
                         // no pinBlock value.
-                        opBufferPIN = RawCardPIN.ToUpper(); ;
+                        opBufferPIN = RawCardPIN.ToUpper();
                         Logg.Debug("encrypeted opbufferpin upper case. " + RawCardPIN.Length);
                     }
                     if (datatosend.Contains("Error:-"))
@@ -96,7 +96,7 @@ namespace PinpadServices
                     track2data = encrypttrack.data;
                     // The first 4 characters of the encrypted track data are dropped before it
                     // goes into the record.
-                    track2data = track2data.ToString().Substring(4);
+                    track2data = track2data.Substring(4);
                     Logg.Debug("encrypeted track to data. " + track2data.Length);
                     track2data = track2data.ToUpper();
                     Logg.Debug("encrypeted track to data upper case. " + track2data.Length);
@@ -113,14 +113,14 @@ namespace PinpadServices
                     Logg.Info("afs 91 get value " + dataaf91.Length);
                     String dataaf9f40 = GetEMVTlvData("9F40");
                     Logg.Info("afs 9f40 get value " + dataaf9f40.Length);
-                    string appvertion = GetEMVTlvData("9F08");
+                    string tag_9F08 = GetEMVTlvData("9F08");
                     // Substring(6) skips the 6 hex-character header of tag 9F06 (tag plus length),
                     // leaving the AID value only.
-                    string appcapabilities = GetEMVTlvData("9F06")?.ToString().Substring(6);
+                    string cardAID = GetEMVTlvData("9F06")?.Substring(6);
                     // Substring(4) keeps the length byte together with the value. That lets "9F09"
                     // + appversion form a complete TLV, e.g. "9F0802008C" becomes "9F0902008C".
-                    string appversion = appvertion?.ToString().Substring(4);
-                    string AppVersionsubstrr = appvertion?.ToString().Substring(6);
+                    string appversion = tag_9F08?.Substring(4);
+                    string cardverno = tag_9F08?.Substring(6);
                     // mAIDVersion is read as rows "AID~version" separated by '|'. A row without
                     // '~' throws, and the outer catch turns that into Error:-104.
                     if (mAIDVersion!=null && mAIDVersion.Length > 0)
@@ -130,7 +130,7 @@ namespace PinpadServices
                             string[] aidsplit=aidrow.Split(new char[] { '~' });
                             // The AID must match 9F06 and the version must match the 9F08 value,
                             // ignoring case. Only the first matching row is applied.
-                            if(aidsplit[0].ToUpper() == appcapabilities.ToUpper() && aidsplit[1].ToUpper() == AppVersionsubstrr.ToUpper())
+                            if(aidsplit[0].ToUpper() == cardAID.ToUpper() && aidsplit[1].ToUpper() == cardverno.ToUpper())
                             {
                                 Logg.Info("af_getcardinfo:  INFO : AID and card version number matches with configured version. Read version from 9F08 and setting to 9F09");
                                 Logg.Info("app version is " + appversion);

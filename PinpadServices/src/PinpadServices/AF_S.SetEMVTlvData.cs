@@ -32,27 +32,27 @@ namespace PinpadServices
         {
             try
             {
-                if (this.AF_Manager.ConnectToReader())
+                if (AF_Manager.ConnectToReader())
                 {
-                    dynamic obj3 = JsonConvert.DeserializeObject(this.AF_Manager.afSetEMVTlvData(Emvtag));
-                    if (obj3.errCode == "3030")
+                    dynamic response = JsonConvert.DeserializeObject(AF_Manager.afSetEMVTlvData(Emvtag));
+                    if (response.errCode == "3030")
                     {
-                        string data = (string)obj3.data;
-                        AF_S.Logg.Info("SetEMVTlv_response data value " + data.Length);
+                        string data = (string)response.data;
+                        Logg.Info("SetEMVTlv_response data value " + data.Length);
                         // Data shorter than four characters throws ArgumentOutOfRangeException,
                         // which reaches the caller.
                         return data.Substring(4);
                     }
-                    AF_S.Logg.Info("Af_getcardinfo:  ERR  : [" + obj3.errCode + "]");
-                    return (string)("Error:-" + obj3.errCode);
+                    Logg.Info("Af_getcardinfo:  ERR  : [" + response.errCode + "]");
+                    return "Error:-" + response.errCode;
                 }
-                AF_S.Logg.Info("enter into Af60s not connected");
-                this.AF_Manager.DisconnectFromReader();
+                Logg.Info("enter into Af60s not connected");
+                AF_Manager.DisconnectFromReader();
                 return "Error:-300";
             }
             catch (PinpadNotConnected exception)
             {
-                AF_S.Logg.Info(("get_info     exc  :  " + exception.Message));
+                Logg.Info("get_info     exc  :  " + exception.Message);
                 return "Error:-300";
             }
         }

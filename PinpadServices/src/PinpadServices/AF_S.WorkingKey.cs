@@ -23,9 +23,9 @@ namespace PinpadServices
             try
             {
                 Logg.Info("enter into Af60s Woking_key_injection");
-                bool InfoResponse = AF_Manager.ConnectToReader();
-                Logg.Info("enter into Af60s connected true :- " + InfoResponse.ToString());
-                if (InfoResponse)
+                bool connected = AF_Manager.ConnectToReader();
+                Logg.Info("enter into Af60s connected true :- " + connected.ToString());
+                if (connected)
                 {
                     try
                     {
@@ -39,7 +39,7 @@ namespace PinpadServices
 
 
                         // Key type is always 1; only the slot index varies.
-                        int key_type = int.Parse("1");
+                        int key_type = 1;
                         // A non-numeric index throws FormatException here, which neither catch
                         // block handles, so it reaches the caller.
                         int key_indx = int.Parse(index);
@@ -51,20 +51,20 @@ namespace PinpadServices
 
                         // Any index other than "1" or "2" still reaches the device, with all three
                         // keys empty.
-                        dynamic result_obj = Newtonsoft.Json.JsonConvert.DeserializeObject(AF_Manager.afUpdateWorkingKey(pin_key, mac_key, des_key, key_type, key_indx));
-                        Logg.Info("enter into Woking_key_injection:- " + result_obj.errCode);
+                        dynamic response = JsonConvert.DeserializeObject(AF_Manager.afUpdateWorkingKey(pin_key, mac_key, des_key, key_type, key_indx));
+                        Logg.Info("enter into Woking_key_injection:- " + response.errCode);
                         // "3030" is the only errCode treated as success; any other value,
                         // including a missing one, returns "Error:-100".
-                        if (result_obj.errCode == "3030")
+                        if (response.errCode == "3030")
                         {
-                            Logg.Info("responseCode     :  INFO : " + result_obj.responseCode);
-                            return result_obj.responseCode;
+                            Logg.Info("responseCode     :  INFO : " + response.responseCode);
+                            return response.responseCode;
                         }
 
                         else
                         {
 
-                            Logg.Info("responseCode     :  INFO : " + result_obj.errMsg);
+                            Logg.Info("responseCode     :  INFO : " + response.errMsg);
                             return "Error:-100";
                         }
                     }

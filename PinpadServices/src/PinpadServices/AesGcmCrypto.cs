@@ -69,12 +69,11 @@ namespace PinpadServices
             /// </summary>
             public static byte[] Decrypt(string keyInput, byte[] iv, byte[] cipherAndTag)
             {
-                byte[] combined = cipherAndTag;
 
                 // 1. Extract the IV
-                iv = combined.Take(IvLength).ToArray();
+                iv = cipherAndTag.Take(IvLength).ToArray();
                 // 2. Extract the actual cipher+tag
-                byte[] cipherBlock = combined.Skip(IvLength).ToArray();
+                byte[] cipherBlock = cipherAndTag.Skip(IvLength).ToArray();
 
                 // 3. Convert key from hex/base64
                 byte[] key = ParseKey(keyInput);

@@ -384,7 +384,7 @@ namespace PinpadServices
                             // Tag 57 holds Track 2 Equivalent Data. How each hsmmode formats it
                             // mirrors the swipe path: clear ASCII, Base64 or hex with the dashes
                             // removed.
-                            emvData.setEncryptedTrack2(System.Text.Encoding.ASCII.GetString(emv.getTLVData(Convert.ToInt32("57", 16), EncryptionMode.Clear, TDK_IDX).data));
+                            emvData.setEncryptedTrack2(System.Text.Encoding.ASCII.GetString(emv.getTLVData(0x57, EncryptionMode.Clear, TDK_IDX).data));
                             if (emvData.getEncryptedTrack2() == null || String.IsNullOrEmpty(emvData.getEncryptedTrack2()))
                             {
                                 Logg.Info("pax_ChangePin:  ERR  : Encrypted track2 is Empty");
@@ -395,7 +395,7 @@ namespace PinpadServices
 
                         if (hsmmode == "1")
                         {
-                            emvData.setEncryptedTrack2(BitConverter.ToString(emv.getTLVData(Convert.ToInt32("57", 16), EncryptionMode.BCD, TDK_IDX).data));
+                            emvData.setEncryptedTrack2(BitConverter.ToString(emv.getTLVData(0x57, EncryptionMode.BCD, TDK_IDX).data));
                             if (emvData.getEncryptedTrack2() == null || String.IsNullOrEmpty(emvData.getEncryptedTrack2()))
                             {
                                 Logg.Info("pax_ChangePin:  ERR  : Encrypted track2 is Empty");
@@ -405,7 +405,7 @@ namespace PinpadServices
                         }
                         if (hsmmode == "2")
                         {
-                            emvData.setEncryptedTrack2(System.Text.Encoding.ASCII.GetString(emv.getTLVData(Convert.ToInt32("57", 16), EncryptionMode.Clear, TDK_IDX).data));
+                            emvData.setEncryptedTrack2(System.Text.Encoding.ASCII.GetString(emv.getTLVData(0x57, EncryptionMode.Clear, TDK_IDX).data));
                             if (emvData.getEncryptedTrack2() == null || String.IsNullOrEmpty(emvData.getEncryptedTrack2()))
                             {
                                 Logg.Info("pax_ChangePin:  ERR  : Encrypted track2 is Empty");
@@ -415,7 +415,7 @@ namespace PinpadServices
                         }
                         if (hsmmode == "3")
                         {
-                            emvData.setEncryptedTrack2(BitConverter.ToString(emv.getTLVData(Convert.ToInt32("57", 16), EncryptionMode.Encrypted, TDK_IDX).data));
+                            emvData.setEncryptedTrack2(BitConverter.ToString(emv.getTLVData(0x57, EncryptionMode.Encrypted, TDK_IDX).data));
                             if (emvData.getEncryptedTrack2() == null || String.IsNullOrEmpty(emvData.getEncryptedTrack2()))
                             {
                                 Logg.Info("pax_ChangePin:  ERR  : Encrypted track2 is Empty");
@@ -423,22 +423,20 @@ namespace PinpadServices
                             }
                             track2data = (emvData.getEncryptedTrack2()).Replace("-", ""); ;
                         }
-                        // The value 40725 is hex 9F15. It is set before cardAuth so authentication
-                        // sees it.
-                        emv.setTLVData(40725, StringToByteArray("6012"));
+                        // 9F15 is set before cardAuth so authentication sees it.
+                        emv.setTLVData(0x9F15, StringToByteArray("6012"));
                         int ret = emv.cardAuth();
                         Logg.Debug("pax_ChangePin:  INFO : Card Auth i : " + ret);
 
-                        // 40710 is 9F06 (the AID) and 40712 is 9F08 (the card's application
-                        // version). Both are hex strings used for the match below.
-                        byte[] kenAID = emv.getTLVData(40710, EncryptionMode.Clear, 0).data;
-                        String Hexval = BitConverter.ToString(kenAID, 0, kenAID.Length).Replace("-", "");
-                        Logg.Debug("pax_ChangePin:  INFO : Card AID : " + Hexval);
-                        Logg.Info("pax_ChangePin:  INFO : Card AID Length : " + Hexval.Length);
-                        byte[] kenverNo = emv.getTLVData(40712, EncryptionMode.Clear, 3).data;
-                        String Hexval1 = BitConverter.ToString(kenverNo, 0, kenverNo.Length).Replace("-", "");
-                        Logg.Debug("pax_ChangePin:  INFO : Card version number: " + Hexval1);
-                        Logg.Info("pax_ChangePin:  INFO : Card version number Length : " + Hexval1.Length);
+                        // 9F06 (the AID) and 9F08 (the card's application version) are hex strings used for the match below.
+                        byte[] tag_9F06 = emv.getTLVData(0x9F06, EncryptionMode.Clear, 0).data;
+                        String cardAID = BitConverter.ToString(tag_9F06, 0, tag_9F06.Length).Replace("-", "");
+                        Logg.Debug("pax_ChangePin:  INFO : Card AID : " + cardAID);
+                        Logg.Info("pax_ChangePin:  INFO : Card AID Length : " + cardAID.Length);
+                        byte[] tag_9F08 = emv.getTLVData(0x9F08, EncryptionMode.Clear, 3).data;
+                        String cardverno = BitConverter.ToString(tag_9F08, 0, tag_9F08.Length).Replace("-", "");
+                        Logg.Debug("pax_ChangePin:  INFO : Card version number: " + cardverno);
+                        Logg.Info("pax_ChangePin:  INFO : Card version number Length : " + cardverno.Length);
 
 
                         
@@ -448,7 +446,7 @@ namespace PinpadServices
                         
                         // Tag 57 is read again in clear whatever hsmmode is. This gives the real
                         // PAN before '=', which the PIN blocks and the mask need.
-                        emvData.setEncryptedTrack2(System.Text.Encoding.ASCII.GetString(emv.getTLVData(Convert.ToInt32("57", 16), EncryptionMode.Clear, TDK_IDX).data));
+                        emvData.setEncryptedTrack2(System.Text.Encoding.ASCII.GetString(emv.getTLVData(0x57, EncryptionMode.Clear, TDK_IDX).data));
                         if (emvData.getEncryptedTrack2() == null || String.IsNullOrEmpty(emvData.getEncryptedTrack2()))
                         {
                             Logg.Info("pax_ChangePin:  ERR  : Encrypted track2 is Empty");
@@ -466,12 +464,12 @@ namespace PinpadServices
                                 string[] arrparams1 = s1.Split('~');
                                 // Matching ignores case. On a match the card's 9F08 value is
                                 // copied into 9F09, the terminal version.
-                                if (arrparams1[0].ToUpper() == Hexval.ToUpper() && arrparams1[1].ToUpper() == Hexval1.ToUpper())
+                                if (arrparams1[0].ToUpper() == cardAID.ToUpper() && arrparams1[1].ToUpper() == cardverno.ToUpper())
                                 {
                                     version_flag = true;
 
                                     Logg.Info("pax_ChangePin:  INFO : AID and card version number matches with configured version. Read version from 9F08 and setting to 9F09");
-                                    emv.setTLVData(40713, kenverNo);
+                                    emv.setTLVData(0x9F09, tag_9F08);
                                     break;
                                 }
                             }
@@ -480,44 +478,44 @@ namespace PinpadServices
                         {
                             Logg.Info("pax_ChangePin:  INFO : AID and card version number not matched with configured version. Assign 0064 as default version to terminal");
                             // When no entry matches, 9F09 falls back to 0064.
-                            emv.setTLVData(40713, StringToByteArray("0064"));
+                            emv.setTLVData(0x9F09, StringToByteArray("0064"));
                         }
-                        byte[] kenverNo1 = emv.getTLVData(40713, EncryptionMode.Clear, 0).data;
+                        byte[] tag_9F09 = emv.getTLVData(0x9F09, EncryptionMode.Clear, 0).data;
 
-                        String Hexval2 = BitConverter.ToString(kenverNo1, 0, kenverNo1.Length).Replace("-", "");
-                        Logg.Debug("pax_ChangePin:  INFO :Default version 9F09=" + Hexval2);
-                        Logg.Info("pax_ChangePin:  INFO :Default version 9F09 Length =" + Hexval2.Length);
+                        String terminalVersion = BitConverter.ToString(tag_9F09, 0, tag_9F09.Length).Replace("-", "");
+                        Logg.Debug("pax_ChangePin:  INFO :Default version 9F09=" + terminalVersion);
+                        Logg.Info("pax_ChangePin:  INFO :Default version 9F09 Length =" + terminalVersion.Length);
 
-                        byte[] kenCA = emv.getTLVData(Convert.ToInt32("8E", 16), EncryptionMode.Clear, 0).data;
-                        string Hexval4 = BitConverter.ToString(kenCA, 0, kenCA.Length).Replace("-", "");
-                        Logg.Debug("pax_ChangePin:  INFO  : 8E  : " + Hexval4);
-                        Logg.Info("pax_ChangePin:  INFO  : 8E  Length : " + Hexval4.Length);
+                        byte[] tag_8E = emv.getTLVData(0x8E, EncryptionMode.Clear, 0).data;
+                        string cvmcode = BitConverter.ToString(tag_8E, 0, tag_8E.Length).Replace("-", "");
+                        Logg.Debug("pax_ChangePin:  INFO  : 8E  : " + cvmcode);
+                        Logg.Info("pax_ChangePin:  INFO  : 8E  Length : " + cvmcode.Length);
 
-                        byte[] kenkey = emv.getTLVData(Convert.ToInt32("5F24", 16), EncryptionMode.Clear, 0).data;
-                        string Hexval5 = BitConverter.ToString(kenkey, 0, kenkey.Length).Replace("-", "");
-                        Logg.Debug("pax_ChangePin:  INFO  :  Expiry_Date  : " + Hexval5);
-                        Logg.Info("pax_ChangePin:  INFO  :  Expiry_Date Length : " + Hexval5.Length);
+                        byte[] tag_5F24 = emv.getTLVData(0x5F24, EncryptionMode.Clear, 0).data;
+                        string cardexpdt = BitConverter.ToString(tag_5F24, 0, tag_5F24.Length).Replace("-", "");
+                        Logg.Debug("pax_ChangePin:  INFO  :  Expiry_Date  : " + cardexpdt);
+                        Logg.Info("pax_ChangePin:  INFO  :  Expiry_Date Length : " + cardexpdt.Length);
                         // 5F24 is YYMMDD. The first 4 hex characters give YYMM, for example 271231
                         // gives 2712.
-                        expdt = Hexval5.Substring(0, 4);
-                        if (isCardExpired(Hexval5))
+                        expdt = cardexpdt.Substring(0, 4);
+                        if (isCardExpired(cardexpdt))
                         {
                             Logg.Info("pax_ChangePin:  ERR  : Card is Expired.");
                             expiredCard = true;
                         }
-                        byte[] kena = emv.getTLVData(Convert.ToInt32("95", 16), EncryptionMode.Clear, 0).data;
-                        string Hexval3 = BitConverter.ToString(kena, 0, kena.Length).Replace("-", "");
-                        Logg.Debug("pax_ChangePin:  INFO  :  95 (TVR) : " + Hexval3);
-                        Logg.Info("pax_ChangePin:  INFO  :  95 (TVR) Length : " + Hexval3.Length);
+                        byte[] tag_95 = emv.getTLVData(0x95, EncryptionMode.Clear, 0).data;
+                        string tvr = BitConverter.ToString(tag_95, 0, tag_95.Length).Replace("-", "");
+                        Logg.Debug("pax_ChangePin:  INFO  :  95 (TVR) : " + tvr);
+                        Logg.Info("pax_ChangePin:  INFO  :  95 (TVR) Length : " + tvr.Length);
 
                         try
                         {
-                            if (Hexval4 != null)
+                            if (cvmcode != null)
                             {
                                 // Characters 17 and 18 of the 8E (CVM list) hex are checked for
                                 // "20". A shorter list throws; the catch below logs it and leaves
                                 // 9F09 unchanged.
-                                if (Hexval4.Substring(17, 2).Equals("20") && !expiredCard)
+                                if (cvmcode.Substring(17, 2).Equals("20") && !expiredCard)
                                 {
                                     Logg.Info("pax_ChangePin:  INFO  : Neither purchase nor Expired card");
                                 }
@@ -526,7 +524,7 @@ namespace PinpadServices
                                     Logg.Info("pax_ChangePin:  INFO  : Setting 9f09 as 0064 for expired and purchase card");
                                     // This overrides the version chosen above whenever the card is
                                     // expired or the check fails.
-                                    emv.setTLVData(40713, StringToByteArray("0064"));
+                                    emv.setTLVData(0x9F09, StringToByteArray("0064"));
                                 }
                             }
                         }
@@ -551,19 +549,19 @@ namespace PinpadServices
                             Logg.Info("pax_ChangePin:  ERR  : " + ex.Message);
                         }
                         Logg.Info("Updating 9F02 tag");
-                        byte[] kenf8 = emv.getTLVData(40706, EncryptionMode.Clear, 0).data;
-                        string Hexvalf8 = BitConverter.ToString(kenf8, 0, kenf8.Length).Replace("-", "");
-                        Logg.Debug("pax_ChangePin:  INFO :  9F02 before startTrans API : " + Hexvalf8);
-                        // 40706 is 9F02 (amount authorised). It is logged before and after
+                        byte[] tag_9F02 = emv.getTLVData(0x9F02, EncryptionMode.Clear, 0).data;
+                        string amountBefore = BitConverter.ToString(tag_9F02, 0, tag_9F02.Length).Replace("-", "");
+                        Logg.Debug("pax_ChangePin:  INFO :  9F02 before startTrans API : " + amountBefore);
+                        // 9F02 (amount authorised) is logged before and after
                         // startTrans to show the amount the call set. A non-numeric amnt throws
                         // FormatException, which the outer handlers do not catch.
                         int[] startTrans = emv.startTrans(Convert.ToInt32(amnt1), 0);
                         Logg.Debug("pax_ChangePin:  INFO  :strattrans: " + startTrans[0]);
                         Logg.Debug("pax_ChangePin:  INFO  :strattrans: " + startTrans[1]);
                       
-                         byte[] kenf81 = emv.getTLVData(40706, EncryptionMode.Clear, 0).data;
-                        string Hexval66 = BitConverter.ToString(kenf81, 0, kenf81.Length).Replace("-", "");
-                        Logg.Debug("pax_ChangePin after starttrans:  INFO :  9F02 : " + Hexval66);
+                         byte[] tag_9F02_after = emv.getTLVData(0x9F02, EncryptionMode.Clear, 0).data;
+                        string amountAfter = BitConverter.ToString(tag_9F02_after, 0, tag_9F02_after.Length).Replace("-", "");
+                        Logg.Debug("pax_ChangePin after starttrans:  INFO :  9F02 : " + amountAfter);
                         // This fixed EMV code is returned as the second-to-last field on chip
                         // responses.
                         emvcode = "0060132201123212331";
@@ -575,10 +573,10 @@ namespace PinpadServices
                             // 90.
                             if ((emvData2.getTransactionType() == "01") || (emvData2.getTransactionType() == "21") || (emvData2.getTransactionType() == "33") || (emvData2.getTransactionType() == "31") || (emvData2.getTransactionType() == "90"))
                             {
-                                byte[] terminalCountryCode = emv.getTLVData(Convert.ToInt32("5F28", 16), EncryptionMode.Clear, 0).data;
-                                string Hexvalcc = BitConverter.ToString(terminalCountryCode, 0, terminalCountryCode.Length).Replace("-", "");
-                                Logg.Debug("pax_ChangePin:  INFO  :  5F28-Country_code : " + Hexvalcc);
-                                Logg.Info("pax_ChangePin:  INFO  :  5F28-Country_code Length : " + Hexvalcc.Length);
+                                byte[] tag_5F28 = emv.getTLVData(0x5F28, EncryptionMode.Clear, 0).data;
+                                string issuerCountryCode = BitConverter.ToString(tag_5F28, 0, tag_5F28.Length).Replace("-", "");
+                                Logg.Debug("pax_ChangePin:  INFO  :  5F28-Country_code : " + issuerCountryCode);
+                                Logg.Info("pax_ChangePin:  INFO  :  5F28-Country_code Length : " + issuerCountryCode.Length);
 
                                 // Only the first byte of Application Usage Control is checked. Bit
                                 // index 0 is the MSB, so [0] means domestic cash, [1]
@@ -590,7 +588,7 @@ namespace PinpadServices
                                 // When the card's country (5F28) equals the terminal's, domestic
                                 // cash plus ATM is required. Otherwise international cash plus ATM
                                 // is required.
-                                if (Hexvalcc == emvData2.getTerminalCountryCode())
+                                if (issuerCountryCode == emvData2.getTerminalCountryCode())
                                 {
                                     if (AUC1[6] == '1' && AUC1[0] == '1') { }
                                     else

@@ -562,22 +562,22 @@ namespace PinpadServices
                             emv.setTLVData(0x9f09, StringToByteArray("0064"));
                         }
                         //Log 9f09 data
-                        byte[] b1 = emv.getTLVData(0x9F09, com.pax.mposapi.DataModel.EncryptionMode.NONE, 0).data;
-                        string iadVer = System.BitConverter.ToString(b1, 0, b1.Length).Replace("-", "");
-                        PinpadService.Logg.Debug("pax_getcardinfo:  INFO :" + "Default version 9F09=" + iadVer);
-                        PinpadService.Logg.Info("pax_getcardinfo:  INFO :" + "Default version 9F09 Length " + iadVer.Length);
+                        byte[] tag_9F09 = emv.getTLVData(0x9F09, com.pax.mposapi.DataModel.EncryptionMode.NONE, 0).data;
+                        string terminalVersion = System.BitConverter.ToString(tag_9F09, 0, tag_9F09.Length).Replace("-", "");
+                        PinpadService.Logg.Debug("pax_getcardinfo:  INFO :" + "Default version 9F09=" + terminalVersion);
+                        PinpadService.Logg.Info("pax_getcardinfo:  INFO :" + "Default version 9F09 Length " + terminalVersion.Length);
 
                         //8E
 
-                        byte[] b4 = emv.getTLVData(0x8E, com.pax.mposapi.DataModel.EncryptionMode.NONE, 0).data;
-                        string cvmcode = System.BitConverter.ToString(b4, 0, b4.Length).Replace("-", "");
+                        byte[] tag_8E = emv.getTLVData(0x8E, com.pax.mposapi.DataModel.EncryptionMode.NONE, 0).data;
+                        string cvmcode = System.BitConverter.ToString(tag_8E, 0, tag_8E.Length).Replace("-", "");
                         PinpadService.Logg.Debug("pax_getcardinfo:  INFO  : 8E  : " + cvmcode);
                         PinpadService.Logg.Info("pax_getcardinfo:  INFO  : 8E  Length :" + cvmcode.Length);
 
                         //5F24
 
-                        byte[] b2 = emv.getTLVData(0x5F24, com.pax.mposapi.DataModel.EncryptionMode.NONE, 0).data;
-                        string cardexpdt = System.BitConverter.ToString(b2, 0, b2.Length).Replace("-", "");
+                        byte[] tag_5F24 = emv.getTLVData(0x5F24, com.pax.mposapi.DataModel.EncryptionMode.NONE, 0).data;
+                        string cardexpdt = System.BitConverter.ToString(tag_5F24, 0, tag_5F24.Length).Replace("-", "");
                         // 5F24 is YYMMDD in BCD, so the first four hex digits give YYMM. For
                         // example, 251231 gives 2512.
                         expdt = cardexpdt.Substring(0, 4);
@@ -588,10 +588,10 @@ namespace PinpadServices
                         }
                         //95
 
-                        byte[] b7 = emv.getTLVData(0x95, com.pax.mposapi.DataModel.EncryptionMode.NONE, 0).data;
-                        string param = System.BitConverter.ToString(b7, 0, b7.Length).Replace("-", "");
-                        PinpadService.Logg.Debug("pax_getcardinfo:  INFO  :  95 (TVR) : " + param);
-                        PinpadService.Logg.Info("pax_getcardinfo:  INFO  :  95 (TVR) Length :" + param.Length);
+                        byte[] tag_95 = emv.getTLVData(0x95, com.pax.mposapi.DataModel.EncryptionMode.NONE, 0).data;
+                        string tvr = System.BitConverter.ToString(tag_95, 0, tag_95.Length).Replace("-", "");
+                        PinpadService.Logg.Debug("pax_getcardinfo:  INFO  :  95 (TVR) : " + tvr);
+                        PinpadService.Logg.Info("pax_getcardinfo:  INFO  :  95 (TVR) Length :" + tvr.Length);
 
 
                         //For VISA Cards, when CVM fails for expired card or card has 'No CVM' support,
@@ -666,11 +666,11 @@ namespace PinpadServices
                             // types.
                             if (transactionType == "01" || transactionType == "21" || transactionType == "33" || transactionType == "31" || transactionType == "90")
                             {
-                                byte[] terminalCountry = emv.getTLVData(0x5f28, com.pax.mposapi.DataModel.EncryptionMode.NONE, 0).data;
-                                string terminalCountryCode = System.BitConverter.ToString(terminalCountry, 0, terminalCountry.Length).Replace("-", "");
+                                byte[] issuerCountry = emv.getTLVData(0x5f28, com.pax.mposapi.DataModel.EncryptionMode.NONE, 0).data;
+                                string issuerCountryCode = System.BitConverter.ToString(issuerCountry, 0, issuerCountry.Length).Replace("-", "");
 
-                                PinpadService.Logg.Debug("pax_getcardinfo:  INFO  :  5F28-Country_code : " + terminalCountryCode);
-                                PinpadService.Logg.Info("pax_getcardinfo:  INFO  :  5F28-Country_code Length " + terminalCountryCode.Length);
+                                PinpadService.Logg.Debug("pax_getcardinfo:  INFO  :  5F28-Country_code : " + issuerCountryCode);
+                                PinpadService.Logg.Info("pax_getcardinfo:  INFO  :  5F28-Country_code Length " + issuerCountryCode.Length);
 
                                 // Converts the first AUC byte to a bit string. Bit positions are
                                 // read as character indexes.
@@ -681,7 +681,7 @@ namespace PinpadServices
 
                                 // When the card and terminal country codes match, the domestic
                                 // bits are checked. Otherwise the international bits are checked.
-                                if (terminalCountryCode == emvData2.getTerminalCountryCode())
+                                if (issuerCountryCode == emvData2.getTerminalCountryCode())
                                 {
                                     if (b_aucHEX[6] != '1' || b_aucHEX[0] != '1') //Checking bit 7 & bit 1
                                     {

@@ -271,7 +271,7 @@ namespace PinpadServices
                     // This fixed value is sent as the bit55 field in every chip reply. It is not
                     // built from the card data.
                     string bit55 = "0060132201123212331";
-                    String bit55Length = string.Empty;
+                    String tagValue = string.Empty;
                     // A chip result with no tags is rejected with Error:-241 before anything is
                     // masked or returned.
                     if (emvtransinfo.TagInfoListCount != 0)
@@ -288,11 +288,11 @@ namespace PinpadServices
                             // fields.
                             if ((emvtransinfo.TagInfoList[i].Tag.ToString("X2") != "5F24") && (emvtransinfo.TagInfoList[i].Tag.ToString("X2") != "5F20") && (emvtransinfo.TagInfoList[i].Tag.ToString("X2") != "99") && (emvtransinfo.TagInfoList[i].Tag.ToString("X2") != "5F34") && (emvtransinfo.TagInfoList[i].Tag.ToString("X2") != "57"))
                             {
-                                bit55Length = string.Empty;
+                                tagValue = string.Empty;
 
                                 // Each block below appends the value bytes of one tag as hex, two
                                 // characters per byte. A tag not named in any block adds no value
-                                // to icctag. bit55Length only holds the current tag's value hex,
+                                // to icctag. tagValue only holds the current tag's value hex,
                                 // so it is cleared before every test.
                                 if (emvtransinfo.TagInfoList[i].Tag.ToString("X2") == "9F02")
                                 {
@@ -300,343 +300,343 @@ namespace PinpadServices
 
                                     for (int j = 0; j < emvtransinfo.TagInfoList[i].Len; j++)
                                     {
-                                        bit55Length += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
+                                        tagValue += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
 
                                     }
-                                    icctag += bit55Length;
-                                    Logg.Debug("Func_getcardinfo:  INFO :  9F02 : " + bit55Length);
-                                    Logg.Info("Func_getcardinfo:  INFO :  9F02 Length : " + bit55Length.Length);
+                                    icctag += tagValue;
+                                    Logg.Debug("Func_getcardinfo:  INFO :  9F02 : " + tagValue);
+                                    Logg.Info("Func_getcardinfo:  INFO :  9F02 Length : " + tagValue.Length);
                                 }
 
-                                bit55Length = string.Empty;
+                                tagValue = string.Empty;
                                 if (emvtransinfo.TagInfoList[i].Tag.ToString("X2") == "9F03")
                                 {
 
 
                                     for (int j = 0; j < emvtransinfo.TagInfoList[i].Len; j++)
                                     {
-                                        bit55Length += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
+                                        tagValue += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
 
                                     }
-                                    icctag += bit55Length;
-                                    Logg.Debug("Func_getcardinfo:  INFO :  9F03 : " + bit55Length);
-                                    Logg.Info("Func_getcardinfo:  INFO :  9F03 Length : " + bit55Length.Length);
+                                    icctag += tagValue;
+                                    Logg.Debug("Func_getcardinfo:  INFO :  9F03 : " + tagValue);
+                                    Logg.Info("Func_getcardinfo:  INFO :  9F03 Length : " + tagValue.Length);
                                 }
 
-                                bit55Length = string.Empty;
+                                tagValue = string.Empty;
                                 if (emvtransinfo.TagInfoList[i].Tag.ToString("X2") == "9F26")
                                 {
 
 
                                     for (int j = 0; j < emvtransinfo.TagInfoList[i].Len; j++)
                                     {
-                                        bit55Length += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
+                                        tagValue += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
 
                                     }
-                                    icctag += bit55Length;
-                                    Logg.Debug("Func_getcardinfo:  INFO :  9F26 : " + bit55Length);
-                                    Logg.Info("Func_getcardinfo:  INFO Length :  9F26 : " + bit55Length.Length);
+                                    icctag += tagValue;
+                                    Logg.Debug("Func_getcardinfo:  INFO :  9F26 : " + tagValue);
+                                    Logg.Info("Func_getcardinfo:  INFO Length :  9F26 : " + tagValue.Length);
                                 }
 
-                                bit55Length = string.Empty;
+                                tagValue = string.Empty;
                                 if (emvtransinfo.TagInfoList[i].Tag.ToString("X2") == "9F06")
                                 {
 
 
                                     for (int j = 0; j < emvtransinfo.TagInfoList[i].Len; j++)
                                     {
-                                        bit55Length += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
+                                        tagValue += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
 
                                     }
-                                    icctag += bit55Length;
-                                    Logg.Debug("Func_getcardinfo:  INFO :  9F06 : " + bit55Length);
-                                    Logg.Info("Func_getcardinfo:  INFO :  9F06 Length: " + bit55Length.Length);
+                                    icctag += tagValue;
+                                    Logg.Debug("Func_getcardinfo:  INFO :  9F06 : " + tagValue);
+                                    Logg.Info("Func_getcardinfo:  INFO :  9F06 Length: " + tagValue.Length);
                                 }
 
-                                bit55Length = string.Empty;
+                                tagValue = string.Empty;
                                 if (emvtransinfo.TagInfoList[i].Tag.ToString("X2") == "82")
                                 {
 
 
                                     for (int j = 0; j < emvtransinfo.TagInfoList[i].Len; j++)
                                     {
-                                        bit55Length += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
+                                        tagValue += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
 
                                     }
-                                    icctag += bit55Length;
-                                    Logg.Debug("Func_getcardinfo:  INFO :  82 : " + bit55Length);
-                                    Logg.Info("Func_getcardinfo:  INFO :  82 Length: " + bit55Length.Length);
+                                    icctag += tagValue;
+                                    Logg.Debug("Func_getcardinfo:  INFO :  82 : " + tagValue);
+                                    Logg.Info("Func_getcardinfo:  INFO :  82 Length: " + tagValue.Length);
                                 }
 
-                                bit55Length = string.Empty;
+                                tagValue = string.Empty;
                                 if (emvtransinfo.TagInfoList[i].Tag.ToString("X2") == "9F36")
                                 {
 
 
                                     for (int j = 0; j < emvtransinfo.TagInfoList[i].Len; j++)
                                     {
-                                        bit55Length += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
+                                        tagValue += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
 
                                     }
-                                    icctag += bit55Length;
-                                    Logg.Debug("Func_getcardinfo:  INFO :  9F36 : " + bit55Length);
-                                    Logg.Info("Func_getcardinfo:  INFO :  9F36 Length: " + bit55Length.Length);
+                                    icctag += tagValue;
+                                    Logg.Debug("Func_getcardinfo:  INFO :  9F36 : " + tagValue);
+                                    Logg.Info("Func_getcardinfo:  INFO :  9F36 Length: " + tagValue.Length);
                                 }
 
 
-                                bit55Length = string.Empty;
+                                tagValue = string.Empty;
                                 if (emvtransinfo.TagInfoList[i].Tag.ToString("X2") == "9F07")
                                 {
 
 
                                     for (int j = 0; j < emvtransinfo.TagInfoList[i].Len; j++)
                                     {
-                                        bit55Length += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
+                                        tagValue += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
 
                                     }
-                                    icctag += bit55Length;
-                                    Logg.Debug("Func_getcardinfo:  INFO :  9F07 : " + bit55Length);
-                                    Logg.Info("Func_getcardinfo:  INFO :  9F07 Length : " + bit55Length.Length);
+                                    icctag += tagValue;
+                                    Logg.Debug("Func_getcardinfo:  INFO :  9F07 : " + tagValue);
+                                    Logg.Info("Func_getcardinfo:  INFO :  9F07 Length : " + tagValue.Length);
                                 }
 
-                                bit55Length = string.Empty;
+                                tagValue = string.Empty;
                                 if (emvtransinfo.TagInfoList[i].Tag.ToString("X2") == "9F27")
                                 {
 
 
                                     for (int j = 0; j < emvtransinfo.TagInfoList[i].Len; j++)
                                     {
-                                        bit55Length += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
+                                        tagValue += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
 
                                     }
-                                    icctag += bit55Length;
-                                    Logg.Debug("Func_getcardinfo:  INFO :  9F27 : " + bit55Length);
-                                    Logg.Info("Func_getcardinfo:  INFO :  9F27 Length : " + bit55Length.Length);
+                                    icctag += tagValue;
+                                    Logg.Debug("Func_getcardinfo:  INFO :  9F27 : " + tagValue);
+                                    Logg.Info("Func_getcardinfo:  INFO :  9F27 Length : " + tagValue.Length);
                                 }
 
-                                bit55Length = string.Empty;
+                                tagValue = string.Empty;
                                 if (emvtransinfo.TagInfoList[i].Tag.ToString("X2") == "9F34")
                                 {
 
 
                                     for (int j = 0; j < emvtransinfo.TagInfoList[i].Len; j++)
                                     {
-                                        bit55Length += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
+                                        tagValue += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
 
                                     }
-                                    icctag += bit55Length;
-                                    Logg.Debug("Func_getcardinfo:  INFO :  9F34 : " + bit55Length);
-                                    Logg.Info("Func_getcardinfo:  INFO :  9F34 Length: " + bit55Length.Length);
+                                    icctag += tagValue;
+                                    Logg.Debug("Func_getcardinfo:  INFO :  9F34 : " + tagValue);
+                                    Logg.Info("Func_getcardinfo:  INFO :  9F34 Length: " + tagValue.Length);
                                 }
 
 
-                                bit55Length = string.Empty;
+                                tagValue = string.Empty;
                                 if (emvtransinfo.TagInfoList[i].Tag.ToString("X2") == "84")
                                 {
 
 
                                     for (int j = 0; j < emvtransinfo.TagInfoList[i].Len; j++)
                                     {
-                                        bit55Length += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
+                                        tagValue += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
 
                                     }
-                                    icctag += bit55Length;
-                                    Logg.Debug("Func_getcardinfo:  INFO :  84 : " + bit55Length);
-                                    Logg.Info("Func_getcardinfo:  INFO :  84 Length: " + bit55Length.Length);
+                                    icctag += tagValue;
+                                    Logg.Debug("Func_getcardinfo:  INFO :  84 : " + tagValue);
+                                    Logg.Info("Func_getcardinfo:  INFO :  84 Length: " + tagValue.Length);
                                 }
 
 
-                                bit55Length = string.Empty;
+                                tagValue = string.Empty;
                                 if (emvtransinfo.TagInfoList[i].Tag.ToString("X2") == "9F1E")
                                 {
 
 
                                     for (int j = 0; j < emvtransinfo.TagInfoList[i].Len; j++)
                                     {
-                                        bit55Length += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
+                                        tagValue += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
 
                                     }
-                                    icctag += bit55Length;
-                                    Logg.Debug("Func_getcardinfo:  INFO :  9F1E : " + bit55Length);
-                                    Logg.Info("Func_getcardinfo:  INFO :  9F1E Length: " + bit55Length.Length);
+                                    icctag += tagValue;
+                                    Logg.Debug("Func_getcardinfo:  INFO :  9F1E : " + tagValue);
+                                    Logg.Info("Func_getcardinfo:  INFO :  9F1E Length: " + tagValue.Length);
                                 }
 
-                                bit55Length = string.Empty;
+                                tagValue = string.Empty;
                                 if (emvtransinfo.TagInfoList[i].Tag.ToString("X2") == "9F10")
                                 {
 
 
                                     for (int j = 0; j < emvtransinfo.TagInfoList[i].Len; j++)
                                     {
-                                        bit55Length += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
+                                        tagValue += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
 
                                     }
-                                    icctag += bit55Length;
-                                    Logg.Debug("Func_getcardinfo:  INFO :  9F10 : " + bit55Length);
-                                    Logg.Info("Func_getcardinfo:  INFO :  9F10 Length: " + bit55Length.Length);
+                                    icctag += tagValue;
+                                    Logg.Debug("Func_getcardinfo:  INFO :  9F10 : " + tagValue);
+                                    Logg.Info("Func_getcardinfo:  INFO :  9F10 Length: " + tagValue.Length);
                                 }
 
-                                bit55Length = string.Empty;
+                                tagValue = string.Empty;
                                 if (emvtransinfo.TagInfoList[i].Tag.ToString("X2") == "9F09")
                                 {
 
 
                                     for (int j = 0; j < emvtransinfo.TagInfoList[i].Len; j++)
                                     {
-                                        bit55Length += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
+                                        tagValue += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
 
                                     }
-                                    icctag += bit55Length;
-                                    Logg.Debug("Func_getcardinfo:  INFO :  9F09 : " + bit55Length);
-                                    Logg.Info("Func_getcardinfo:  INFO :  9F09 Length: " + bit55Length.Length);
+                                    icctag += tagValue;
+                                    Logg.Debug("Func_getcardinfo:  INFO :  9F09 : " + tagValue);
+                                    Logg.Info("Func_getcardinfo:  INFO :  9F09 Length: " + tagValue.Length);
                                 }
 
-                                bit55Length = string.Empty;
+                                tagValue = string.Empty;
                                 if (emvtransinfo.TagInfoList[i].Tag.ToString("X2") == "9F33")
                                 {
 
 
                                     for (int j = 0; j < emvtransinfo.TagInfoList[i].Len; j++)
                                     {
-                                        bit55Length += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
+                                        tagValue += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
 
                                     }
-                                    icctag += bit55Length;
-                                    Logg.Debug("Func_getcardinfo:  INFO :  9F33 : " + bit55Length);
-                                    Logg.Info("Func_getcardinfo:  INFO :  9F33 Length: " + bit55Length.Length);
+                                    icctag += tagValue;
+                                    Logg.Debug("Func_getcardinfo:  INFO :  9F33 : " + tagValue);
+                                    Logg.Info("Func_getcardinfo:  INFO :  9F33 Length: " + tagValue.Length);
                                 }
 
-                                bit55Length = string.Empty;
+                                tagValue = string.Empty;
                                 if (emvtransinfo.TagInfoList[i].Tag.ToString("X2") == "9F1A")
                                 {
 
 
                                     for (int j = 0; j < emvtransinfo.TagInfoList[i].Len; j++)
                                     {
-                                        bit55Length += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
+                                        tagValue += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
 
                                     }
-                                    icctag += bit55Length;
-                                    Logg.Debug("Func_getcardinfo:  INFO :  9F1A : " + bit55Length);
-                                    Logg.Info("Func_getcardinfo:  INFO LEngth :  9F1A : " + bit55Length.Length);
+                                    icctag += tagValue;
+                                    Logg.Debug("Func_getcardinfo:  INFO :  9F1A : " + tagValue);
+                                    Logg.Info("Func_getcardinfo:  INFO LEngth :  9F1A : " + tagValue.Length);
                                 }
 
-                                bit55Length = string.Empty;
+                                tagValue = string.Empty;
                                 if (emvtransinfo.TagInfoList[i].Tag.ToString("X2") == "9F35")
                                 {
 
 
                                     for (int j = 0; j < emvtransinfo.TagInfoList[i].Len; j++)
                                     {
-                                        bit55Length += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
+                                        tagValue += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
 
                                     }
-                                    icctag += bit55Length;
-                                    Logg.Debug("Func_getcardinfo:  INFO :  9F35 : " + bit55Length);
-                                    Logg.Info("Func_getcardinfo:  INFO :  9F35 Length: " + bit55Length.Length);
+                                    icctag += tagValue;
+                                    Logg.Debug("Func_getcardinfo:  INFO :  9F35 : " + tagValue);
+                                    Logg.Info("Func_getcardinfo:  INFO :  9F35 Length: " + tagValue.Length);
                                 }
 
-                                bit55Length = string.Empty;
+                                tagValue = string.Empty;
                                 if (emvtransinfo.TagInfoList[i].Tag.ToString("X2") == "95")
                                 {
 
 
                                     for (int j = 0; j < emvtransinfo.TagInfoList[i].Len; j++)
                                     {
-                                        bit55Length += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
+                                        tagValue += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
 
                                     }
-                                    icctag += bit55Length;
-                                    Logg.Debug("Func_getcardinfo:  INFO :  95 : " + bit55Length);
-                                    Logg.Info("Func_getcardinfo:  INFO :  95 Length : " + bit55Length.Length);
+                                    icctag += tagValue;
+                                    Logg.Debug("Func_getcardinfo:  INFO :  95 : " + tagValue);
+                                    Logg.Info("Func_getcardinfo:  INFO :  95 Length : " + tagValue.Length);
                                 }
 
-                                bit55Length = string.Empty;
+                                tagValue = string.Empty;
                                 if (emvtransinfo.TagInfoList[i].Tag.ToString("X2") == "5F2A")
                                 {
 
 
                                     for (int j = 0; j < emvtransinfo.TagInfoList[i].Len; j++)
                                     {
-                                        bit55Length += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
+                                        tagValue += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
 
                                     }
-                                    icctag += bit55Length;
-                                    Logg.Debug("Func_getcardinfo:  INFO :  5F2A : " + bit55Length);
-                                    Logg.Info("Func_getcardinfo:  INFO :  5F2A Length : " + bit55Length.Length);
+                                    icctag += tagValue;
+                                    Logg.Debug("Func_getcardinfo:  INFO :  5F2A : " + tagValue);
+                                    Logg.Info("Func_getcardinfo:  INFO :  5F2A Length : " + tagValue.Length);
                                 }
 
-                                bit55Length = string.Empty;
+                                tagValue = string.Empty;
                                 if (emvtransinfo.TagInfoList[i].Tag.ToString("X2") == "9A")
                                 {
 
 
                                     for (int j = 0; j < emvtransinfo.TagInfoList[i].Len; j++)
                                     {
-                                        bit55Length += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
+                                        tagValue += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
 
                                     }
-                                    icctag += bit55Length;
-                                    Logg.Debug("Func_getcardinfo:  INFO :  9A : " + bit55Length);
-                                    Logg.Info("Func_getcardinfo:  INFO :  9A Length : " + bit55Length.Length);
+                                    icctag += tagValue;
+                                    Logg.Debug("Func_getcardinfo:  INFO :  9A : " + tagValue);
+                                    Logg.Info("Func_getcardinfo:  INFO :  9A Length : " + tagValue.Length);
                                 }
 
-                                bit55Length = string.Empty;
+                                tagValue = string.Empty;
                                 if (emvtransinfo.TagInfoList[i].Tag.ToString("X2") == "9F41")
                                 {
 
 
                                     for (int j = 0; j < emvtransinfo.TagInfoList[i].Len; j++)
                                     {
-                                        bit55Length += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
+                                        tagValue += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
 
                                     }
-                                    icctag += bit55Length;
-                                    Logg.Debug("Func_getcardinfo:  INFO :  9F41 : " + bit55Length);
-                                    Logg.Info("Func_getcardinfo:  INFO :  9F41 Length : " + bit55Length.Length);
+                                    icctag += tagValue;
+                                    Logg.Debug("Func_getcardinfo:  INFO :  9F41 : " + tagValue);
+                                    Logg.Info("Func_getcardinfo:  INFO :  9F41 Length : " + tagValue.Length);
                                 }
 
-                                bit55Length = string.Empty;
+                                tagValue = string.Empty;
                                 if (emvtransinfo.TagInfoList[i].Tag.ToString("X2") == "9C")
                                 {
 
 
                                     for (int j = 0; j < emvtransinfo.TagInfoList[i].Len; j++)
                                     {
-                                        bit55Length += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
+                                        tagValue += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
 
                                     }
-                                    icctag += bit55Length;
-                                    Logg.Debug("Func_getcardinfo:  INFO :  9C : " + bit55Length);
-                                    Logg.Info("Func_getcardinfo:  INFO :  9C Length : " + bit55Length.Length);
+                                    icctag += tagValue;
+                                    Logg.Debug("Func_getcardinfo:  INFO :  9C : " + tagValue);
+                                    Logg.Info("Func_getcardinfo:  INFO :  9C Length : " + tagValue.Length);
                                 }
 
-                                bit55Length = string.Empty;
+                                tagValue = string.Empty;
                                 if (emvtransinfo.TagInfoList[i].Tag.ToString("X2") == "9F37")
                                 {
 
 
                                     for (int j = 0; j < emvtransinfo.TagInfoList[i].Len; j++)
                                     {
-                                        bit55Length += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
+                                        tagValue += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
 
                                     }
-                                    icctag += bit55Length;
-                                    Logg.Debug("Func_getcardinfo:  INFO :  9F37 : " + bit55Length);
-                                    Logg.Info("Func_getcardinfo:  INFO :  9F37 Length : " + bit55Length.Length);
+                                    icctag += tagValue;
+                                    Logg.Debug("Func_getcardinfo:  INFO :  9F37 : " + tagValue);
+                                    Logg.Info("Func_getcardinfo:  INFO :  9F37 Length : " + tagValue.Length);
                                 }
 
 
-                                bit55Length = string.Empty;
+                                tagValue = string.Empty;
                                 if (emvtransinfo.TagInfoList[i].Tag.ToString("X2") == "4F")
                                 {
                                     for (int j = 0; j < emvtransinfo.TagInfoList[i].Len; j++)
                                     {
-                                        bit55Length += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
+                                        tagValue += emvtransinfo.TagInfoList[i].Data[j].ToString("X2");
                                     }
-                                    icctag += bit55Length;
-                                    Logg.Debug("Func_getcardinfo:  INFO :  4F : " + bit55Length);
-                                    Logg.Info("Func_getcardinfo:  INFO :  4F Length : " + bit55Length.Length);
+                                    icctag += tagValue;
+                                    Logg.Debug("Func_getcardinfo:  INFO :  4F : " + tagValue);
+                                    Logg.Info("Func_getcardinfo:  INFO :  4F Length : " + tagValue.Length);
                                 }
 
 

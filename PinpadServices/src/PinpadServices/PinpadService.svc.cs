@@ -277,7 +277,7 @@ namespace PinpadServices
                 if (isAppSelectionCalled)
                 {
                     returnVal = 1;
-                    if ((int)returnVal >= (int)arg1)
+                    if (returnVal >= arg1)
                     {
                         returnVal = 0;
                     }
@@ -288,7 +288,7 @@ namespace PinpadServices
                     isAppSelectionCalled = true;
                 }
                 Logg.Debug(">>>>>1 returnVal=" + returnVal);
-                return (int)(returnVal);
+                return returnVal;
 
             }
 
@@ -568,32 +568,32 @@ namespace PinpadServices
             mChipData = "";
             // Every getter must return an even-length hex string that is not null. An odd length
             // would be cut down by the integer division, and null throws.
-            mChipData = "9F02" + ((int)(emvData.getAmountAuthorized().Length / 2)).ToString("X").PadLeft(2, '0') + emvData.getAmountAuthorized();
-            mChipData += "9F03" + ((int)(emvData.getAmountOther().Length / 2)).ToString("X").PadLeft(2, '0') + emvData.getAmountOther();
-            mChipData += "9F26" + ((int)(emvData.getApplnCryptogram().Length / 2)).ToString("X").PadLeft(2, '0') + emvData.getApplnCryptogram();
-            mChipData += "9F06" + ((int)(emvData.getApplicationIdentifier().Length / 2)).ToString("X").PadLeft(2, '0') + emvData.getApplicationIdentifier();
-            mChipData += "82" + ((int)(emvData.getApplicationInterchangeProfile().Length / 2)).ToString("X").PadLeft(2, '0') + emvData.getApplicationInterchangeProfile();
-            mChipData += "9F36" + ((int)(emvData.getApplicationTransactionCounter().Length / 2)).ToString("X").PadLeft(2, '0') + emvData.getApplicationTransactionCounter();
-            mChipData += "9F07" + ((int)(emvData.getApplicationUsageControl().Length / 2)).ToString("X").PadLeft(2, '0') + emvData.getApplicationUsageControl();
-            mChipData += "9F27" + ((int)(emvData.getCryptogramInformationData().Length / 2)).ToString("X").PadLeft(2, '0') + emvData.getCryptogramInformationData();
-            mChipData += "9F34" + ((int)(emvData.getCVMResults().Length / 2)).ToString("X").PadLeft(2, '0') + emvData.getCVMResults();
-            mChipData += "84" + ((int)(emvData.getDedicatedFileName().Length / 2)).ToString("X").PadLeft(2, '0') + emvData.getDedicatedFileName();
-            mChipData += "9F1E" + ((int)(emvData.getInterfaceDeviceSerial().Length / 2)).ToString("X").PadLeft(2, '0') + emvData.getInterfaceDeviceSerial();
-            mChipData += "9F10" + ((int)(emvData.getIssuerApplicationData().Length / 2)).ToString("X").PadLeft(2, '0') + emvData.getIssuerApplicationData();
-            mChipData += "9F09" + ((int)(emvData.getTerminalApplicationVersionNumber().Length / 2)).ToString("X").PadLeft(2, '0') + emvData.getTerminalApplicationVersionNumber();
-            mChipData += "9F33" + ((int)(emvData.getTerminalCapabilities().Length / 2)).ToString("X").PadLeft(2, '0') + emvData.getTerminalCapabilities();
-            mChipData += "9F1A" + ((int)(emvData.getTerminalCountryCode().Length / 2)).ToString("X").PadLeft(2, '0') + emvData.getTerminalCountryCode();
-            mChipData += "9F35" + ((int)(emvData.getTerminalType().Length / 2)).ToString("X").PadLeft(2, '0') + emvData.getTerminalType();
-            mChipData += "95" + ((int)(emvData.getTerminalVerificationResults().Length / 2)).ToString("X").PadLeft(2, '0') + emvData.getTerminalVerificationResults();
-            mChipData += "5F2A" + ((int)(emvData.getTransactionCurrencyCode().Length / 2)).ToString("X").PadLeft(2, '0') + emvData.getTransactionCurrencyCode();
+            mChipData = "9F02" + (emvData.getAmountAuthorized().Length / 2).ToString("X").PadLeft(2, '0') + emvData.getAmountAuthorized();
+            mChipData += "9F03" + (emvData.getAmountOther().Length / 2).ToString("X").PadLeft(2, '0') + emvData.getAmountOther();
+            mChipData += "9F26" + (emvData.getApplnCryptogram().Length / 2).ToString("X").PadLeft(2, '0') + emvData.getApplnCryptogram();
+            mChipData += "9F06" + (emvData.getApplicationIdentifier().Length / 2).ToString("X").PadLeft(2, '0') + emvData.getApplicationIdentifier();
+            mChipData += "82" + (emvData.getApplicationInterchangeProfile().Length / 2).ToString("X").PadLeft(2, '0') + emvData.getApplicationInterchangeProfile();
+            mChipData += "9F36" + (emvData.getApplicationTransactionCounter().Length / 2).ToString("X").PadLeft(2, '0') + emvData.getApplicationTransactionCounter();
+            mChipData += "9F07" + (emvData.getApplicationUsageControl().Length / 2).ToString("X").PadLeft(2, '0') + emvData.getApplicationUsageControl();
+            mChipData += "9F27" + (emvData.getCryptogramInformationData().Length / 2).ToString("X").PadLeft(2, '0') + emvData.getCryptogramInformationData();
+            mChipData += "9F34" + (emvData.getCVMResults().Length / 2).ToString("X").PadLeft(2, '0') + emvData.getCVMResults();
+            mChipData += "84" + (emvData.getDedicatedFileName().Length / 2).ToString("X").PadLeft(2, '0') + emvData.getDedicatedFileName();
+            mChipData += "9F1E" + (emvData.getInterfaceDeviceSerial().Length / 2).ToString("X").PadLeft(2, '0') + emvData.getInterfaceDeviceSerial();
+            mChipData += "9F10" + (emvData.getIssuerApplicationData().Length / 2).ToString("X").PadLeft(2, '0') + emvData.getIssuerApplicationData();
+            mChipData += "9F09" + (emvData.getTerminalApplicationVersionNumber().Length / 2).ToString("X").PadLeft(2, '0') + emvData.getTerminalApplicationVersionNumber();
+            mChipData += "9F33" + (emvData.getTerminalCapabilities().Length / 2).ToString("X").PadLeft(2, '0') + emvData.getTerminalCapabilities();
+            mChipData += "9F1A" + (emvData.getTerminalCountryCode().Length / 2).ToString("X").PadLeft(2, '0') + emvData.getTerminalCountryCode();
+            mChipData += "9F35" + (emvData.getTerminalType().Length / 2).ToString("X").PadLeft(2, '0') + emvData.getTerminalType();
+            mChipData += "95" + (emvData.getTerminalVerificationResults().Length / 2).ToString("X").PadLeft(2, '0') + emvData.getTerminalVerificationResults();
+            mChipData += "5F2A" + (emvData.getTransactionCurrencyCode().Length / 2).ToString("X").PadLeft(2, '0') + emvData.getTransactionCurrencyCode();
             // The date is sent as the kernel returned it: 3 BCD bytes, 6 hex chars.
-            mChipData += "9A" + ((int)(emvData.getTransactionDate().Length / 2)).ToString("X").PadLeft(2, '0') + emvData.getTransactionDate();
-            mChipData += "9F41" + ((int)(emvData.getTransactionseqCounter().Length / 2)).ToString("X").PadLeft(2, '0') + emvData.getTransactionseqCounter();
-            mChipData += "9C" + ((int)(emvData.getTransactionType().Length / 2)).ToString("X").PadLeft(2, '0') + emvData.getTransactionType();
-            mChipData += "9F37" + ((int)(emvData.getRandomNumber().Length / 2)).ToString("X").PadLeft(2, '0') + emvData.getRandomNumber();
+            mChipData += "9A" + (emvData.getTransactionDate().Length / 2).ToString("X").PadLeft(2, '0') + emvData.getTransactionDate();
+            mChipData += "9F41" + (emvData.getTransactionseqCounter().Length / 2).ToString("X").PadLeft(2, '0') + emvData.getTransactionseqCounter();
+            mChipData += "9C" + (emvData.getTransactionType().Length / 2).ToString("X").PadLeft(2, '0') + emvData.getTransactionType();
+            mChipData += "9F37" + (emvData.getRandomNumber().Length / 2).ToString("X").PadLeft(2, '0') + emvData.getRandomNumber();
             // The PAN sequence number (5F34) is collected by getTLVDataValues but is not placed in
             // this block.
-            mChipData += "4F" + ((int)(emvData.getICCApplicationID().Length / 2)).ToString("X").PadLeft(2, '0') + emvData.getICCApplicationID();
+            mChipData += "4F" + (emvData.getICCApplicationID().Length / 2).ToString("X").PadLeft(2, '0') + emvData.getICCApplicationID();
             return mChipData;
         }
 
@@ -605,16 +605,14 @@ namespace PinpadServices
         {
             Logg.Info("getTLVDataValues:  INFO : Entered");
 
-            // Every tag below is passed as the decimal form of its hex tag, for example 40706 =
-            // 0x9F02, 130 = 0x82 and 24362 = 0x5F2A. Each value is turned into uppercase hex with
-            // no separators, for example 12-34 becomes "1234".
+            // Each value is turned into uppercase hex with no separators, for example 12-34 becomes "1234".
             string strParm = null;
             EMVData mTlvData = new EMVData();
             byte[] by;
 
             // Amount, Authorized (Numeric)#Getting Amount Authorization
             // Only numeric field | Length - 2 | b64 : 9F02
-            by = emv.getTLVData(40706, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
+            by = emv.getTLVData(0x9F02, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
             // Only the 5F34 read below is guarded. If any other tag comes back null,
             // BitConverter.ToString throws ArgumentNullException and the whole method fails.
             strParm = BitConverter.ToString(by, 0, by.Length).Replace("-", "");
@@ -626,127 +624,127 @@ namespace PinpadServices
 
             // Application Cryptogram
             // variable length field | b64 : 9F26
-            by = emv.getTLVData(40742, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
+            by = emv.getTLVData(0x9F26, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
             strParm = BitConverter.ToString(by, 0, by.Length).Replace("-", "");
             mTlvData.setApplnCryptogram(strParm);
 
             // Application AID
             // variable length field | b64 : 9F06
-            by = emv.getTLVData(40710, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
+            by = emv.getTLVData(0x9F06, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
             strParm = BitConverter.ToString(by, 0, by.Length).Replace("-", "");
             strParm.ToUpper();
             mTlvData.setApplicationIdentifier(strParm);
 
             // Application Interchange Profile
             // Length - 2 | b64 : 82
-            by = emv.getTLVData(130, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
+            by = emv.getTLVData(0x82, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
             strParm = BitConverter.ToString(by, 0, by.Length).Replace("-", "");
             mTlvData.setApplicationInterchangeProfile(strParm);
 
             // Application Transactions counter
             // b64 : 9F36
-            by = emv.getTLVData(40758, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
+            by = emv.getTLVData(0x9F36, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
             strParm = BitConverter.ToString(by, 0, by.Length).Replace("-", "");
             mTlvData.setApplicationTransactionCounter(strParm);
 
             // Application usage control
             // b64 : 9F07
-            by = emv.getTLVData(40711, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
+            by = emv.getTLVData(0x9F07, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
             strParm = BitConverter.ToString(by, 0, by.Length).Replace("-", "");
             mTlvData.setApplicationUsageControl(strParm);
 
             // Cryptogram Information Data
             // variable length field | b64 : 9F27 #Getting Cryptogram Information Data
-            by = emv.getTLVData(40743, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
+            by = emv.getTLVData(0x9F27, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
             strParm = BitConverter.ToString(by, 0, by.Length).Replace("-", "");
             mTlvData.setCryptogramInformationData(strParm);
 
             // CVM List
             // 8E
-            by = emv.getTLVData(142, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
+            by = emv.getTLVData(0x8E, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
             strParm = BitConverter.ToString(by, 0, by.Length).Replace("-", "");
 
             // CVM Result
             // variable length field | b64 : 9F34
-            by = emv.getTLVData(40756, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
+            by = emv.getTLVData(0x9F34, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
             strParm = BitConverter.ToString(by, 0, by.Length).Replace("-", "");
             mTlvData.setCVMResults(strParm);
 
             // DF Name
             // 84
-            by = emv.getTLVData(132, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
+            by = emv.getTLVData(0x84, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
             strParm = BitConverter.ToString(by, 0, by.Length).Replace("-", "");
             mTlvData.setDedicatedFileName(strParm);
 
             // Interface Device Serial No
             // variable length field | b64 : 9F1E
-            by = emv.getTLVData(40734, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
+            by = emv.getTLVData(0x9F1E, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
             strParm = BitConverter.ToString(by, 0, by.Length).Replace("-", "");
             mTlvData.setInterfaceDeviceSerial(strParm);
 
             //Issuer Application data
             // variable length field | tag : 9F10
-            by = emv.getTLVData(40720, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
+            by = emv.getTLVData(0x9F10, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
             strParm = BitConverter.ToString(by, 0, by.Length).Replace("-", "");
             mTlvData.setIssuerApplicationData(strParm);
 
             // Terminal Application Version Number
             // b64 : 9F09 
-            by = emv.getTLVData(40713, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
+            by = emv.getTLVData(0x9F09, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
             strParm = BitConverter.ToString(by, 0, by.Length).Replace("-", "");
             mTlvData.setTerminalApplicationVersionNumber(strParm);
 
             // Terminal Capabilities
             // Length - 3 | b64 : 9F33
-            by = emv.getTLVData(40755, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
+            by = emv.getTLVData(0x9F33, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
             strParm = BitConverter.ToString(by, 0, by.Length).Replace("-", "");
             mTlvData.setTerminalCapabilities(strParm);
 
             // Terminal_Country_Code
             // Only numeric field | Length - 2 | Enddigit length : 1 | b64 : 9F1A
-            by = emv.getTLVData(40730, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
+            by = emv.getTLVData(0x9F1A, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
             strParm = BitConverter.ToString(by, 0, by.Length).Replace("-", "");
             mTlvData.setTerminalCountryCode(strParm);
 
             // Terminal Type
             // Length - 1 | b64 : 9F35
-            by = emv.getTLVData(40757, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
+            by = emv.getTLVData(0x9F35, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
             strParm = BitConverter.ToString(by, 0, by.Length).Replace("-", "");
             mTlvData.setTerminalType(strParm);
 
             // Transaction Currency Code
             // Length - 3 | b64 : 5F2A
-            by = emv.getTLVData(24362, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
+            by = emv.getTLVData(0x5F2A, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
             strParm = BitConverter.ToString(by, 0, by.Length).Replace("-", "");
             mTlvData.setTransactionCurrencyCode(strParm);
 
             // Transaction_Date
             // Only numeric field | Length - 3 | Enddigit length : 1 | b64 : 9A
-            by = emv.getTLVData(154, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
+            by = emv.getTLVData(0x9A, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
             strParm = BitConverter.ToString(by, 0, by.Length).Replace("-", "");
             mTlvData.setTransactionDate(strParm);
 
             // Transaction Seq Counter
             // Only numeric field | Length - 4 | Enddigit length : 1 | b64 : 9F41
-            by = emv.getTLVData(40769, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
+            by = emv.getTLVData(0x9F41, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
             strParm = BitConverter.ToString(by, 0, by.Length).Replace("-", "");
             mTlvData.setTransactionseqCounter(strParm);
 
             // Transaction Type
             // Length - 1 | b64 : 9C
-            by = emv.getTLVData(156, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
+            by = emv.getTLVData(0x9C, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
             strParm = BitConverter.ToString(by, 0, by.Length).Replace("-", "");
             mTlvData.setTransactionType(strParm);
 
             //Unpredictable Number
             // Only numeric field | Length - 4 | Enddigit length : 1 | b64 : 9F37
-            by = emv.getTLVData(40759, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
+            by = emv.getTLVData(0x9F37, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
             strParm = BitConverter.ToString(by, 0, by.Length).Replace("-", "");
             mTlvData.setRandomNumber(strParm);
 
             //ICC Application ID
             // variable length field | tag : 4F
-            by = emv.getTLVData(79, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
+            by = emv.getTLVData(0x4F, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
             strParm = BitConverter.ToString(by, 0, by.Length).Replace("-", "");
             mTlvData.setICCApplicationID(strParm);
 
@@ -756,7 +754,7 @@ namespace PinpadServices
             {
                 // Application PAN sequence number
                 // Length - 1 | b64 : 5F34
-                by = emv.getTLVData(24372, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
+                by = emv.getTLVData(0x5F34, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
                 if (by != null)
                 {
                     strParm = BitConverter.ToString(by, 0, by.Length).Replace("-", "");
@@ -794,7 +792,7 @@ namespace PinpadServices
             }
 
             // TVR
-            by = emv.getTLVData(149, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
+            by = emv.getTLVData(0x95, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x00).data;
             strParm = BitConverter.ToString(by, 0, by.Length).Replace("-", "");
             mTlvData.setTerminalVerificationResults(strParm);
 
@@ -816,7 +814,7 @@ namespace PinpadServices
             // loop thru the buff and add up all the byte values            
             foreach (byte bData in arrBytes)
             {
-                nLRC += (byte)bData;
+                nLRC += bData;
             }
             nLRC = 255 & nLRC;
             return nLRC.ToString("X2");
@@ -992,8 +990,8 @@ namespace PinpadServices
                     Logg.Info("emvProc   :  INFO : Reading readAppData");
                     emv.readAppData();
                     Logg.Info("emvProc   :  INFO :  readAppData success");
-                    // 40722 = 0x9F12, the preferred name. It is logged only and not stored.
-                    data = emv.getTLVData(40722, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x03).data;
+                    // 9F12 is the preferred name. It is logged only and not stored.
+                    data = emv.getTLVData(0x9F12, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x03).data;
                     if (data != null)
                     {
                         string PreferredName = Encoding.ASCII.GetString(data);
@@ -1021,17 +1019,17 @@ namespace PinpadServices
                     Logg.Info(e5.StackTrace);
                 }
 
-                // 24352 = 0x5F20 (the cardholder name) and 90 = 0x5A (the PAN). The name is optional
+                // 5F20 is the cardholder name and 5A the PAN. The name is optional
                 // on a card: when it is missing the name stays null, which the callers refuse.
-                data = emv.getTLVData(24352, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x03).data;
+                data = emv.getTLVData(0x5F20, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x03).data;
                 emvData.setCardHolderName(data == null ? null : Encoding.ASCII.GetString(data));
                 // The PAN is converted nibble by nibble, so a trailing pad nibble F comes through
                 // as the character 'F'.
-                emvData.setPan(bcdtostring1(emv.getTLVData(90, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x03).data));
+                emvData.setPan(bcdtostring1(emv.getTLVData(0x5A, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x03).data));
                 try
                 {
-                    // 40735 = 0x9F1F. This tag is optional, so its absence is only logged.
-                    emvData.setDiscretionaryData(Encoding.ASCII.GetString(emv.getTLVData(40735, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x03).data));
+                    // 9F1F is optional, so its absence is only logged.
+                    emvData.setDiscretionaryData(Encoding.ASCII.GetString(emv.getTLVData(0x9F1F, MposApi.DataModel.EncryptionMode.NON_ENCRYPT, 0x03).data));
                 }
 
                 catch (PinpadNotConnected e)
@@ -1125,7 +1123,7 @@ namespace PinpadServices
                 bcdString = bcdString + (char)bcdLower;
             }
 
-            return bcdString.ToString();
+            return bcdString;
 
         }
 

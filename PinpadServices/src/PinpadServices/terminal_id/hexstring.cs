@@ -29,14 +29,14 @@ namespace PinpadServices.terminal_id
 
 		public static HexString operator ^(HexString LHS, HexString RHS)
 		{
-			int lengthRight = Math.Max(LHS._data.Length, RHS._data.Length);
-			int lengthLeft = Math.Min(LHS._data.Length, RHS._data.Length);
+			int longerLength = Math.Max(LHS._data.Length, RHS._data.Length);
+			int shorterLength = Math.Min(LHS._data.Length, RHS._data.Length);
 
-			byte[] data = new byte[lengthRight];
+			byte[] data = new byte[longerLength];
 			// The longer operand's trailing bytes are kept as they are.
-			Array.Copy(LHS._data.Length > RHS._data.Length ? LHS._data : RHS._data, data, lengthRight);
+			Array.Copy(LHS._data.Length > RHS._data.Length ? LHS._data : RHS._data, data, longerLength);
 
-			for (var i = 0; i < lengthLeft; i++)
+			for (var i = 0; i < shorterLength; i++)
 			{
 				data[i] = (byte)(LHS._data[i] ^ RHS._data[i]);
 			}

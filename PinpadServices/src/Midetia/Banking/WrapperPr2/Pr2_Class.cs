@@ -1171,9 +1171,9 @@ ECC  Arguments for printer quality mode
             }
 
          
-            // Window number 1, output to file (1) and flag 0 make this a single-window
+            // Window number 1, output to file and flag 0 make this a single-window
             // acquisition. The driver writes the bitmaps named in ScanBmp.
-            Result = ScanRead_Plus(gPort.Global, ref ScanCrop, ref ScanBmp, 1, 1, 0);
+            Result = ScanRead_Plus(gPort.Global, ref ScanCrop, ref ScanBmp, 1, SCAN_OUTPUT_FORMAT_FILE, 0);
 
             return Result;
         }
@@ -1744,14 +1744,14 @@ ECC  Arguments for printer quality mode
             // then ScanSet_Plus has already been sent to the device.
             if (ScanMode == PR2_ScanMode.SCAN_FRONT)
             {
-                Result = ScanRead_Plus(gPort.Global, ref ScanCropFront, ref ScanBmp, 1, 1, 0);
+                Result = ScanRead_Plus(gPort.Global, ref ScanCropFront, ref ScanBmp, 1, SCAN_OUTPUT_FORMAT_FILE, 0);
             }
 
 
             else if (ScanMode == PR2_ScanMode.SCAN_REAR)
             {
 
-                Result = ScanRead_Plus(gPort.Global, ref ScanCropRear, ref ScanBmp, 1, 1, 0);
+                Result = ScanRead_Plus(gPort.Global, ref ScanCropRear, ref ScanBmp, 1, SCAN_OUTPUT_FORMAT_FILE, 0);
 
             }
 
@@ -1762,11 +1762,11 @@ ECC  Arguments for printer quality mode
                 // passes flag 1 and the second passes flag 0. The rear read runs only when the
                 // front read returns PR_OK or PR_WRN_EOP, so a PR_WRN_EOP from the front alone
                 // never reaches the caller.
-                Result = ScanRead_Plus(gPort.Global, ref ScanCropFront, ref ScanBmp, 2, 1, 1);
+                Result = ScanRead_Plus(gPort.Global, ref ScanCropFront, ref ScanBmp, 2, SCAN_OUTPUT_FORMAT_FILE, 1);
 
                 if (Result == (Int16)PR2_ErrorCode.PR_OK || Result == (Int16)PR2_ErrorCode.PR_WRN_EOP)
                 {
-                    Result = ScanRead_Plus(gPort.Global, ref ScanCropRear, ref ScanBmp, 2, 1, 0);
+                    Result = ScanRead_Plus(gPort.Global, ref ScanCropRear, ref ScanBmp, 2, SCAN_OUTPUT_FORMAT_FILE, 0);
                 }
                 
             }
