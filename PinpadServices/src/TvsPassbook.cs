@@ -465,7 +465,7 @@ internal class TvsPassbook
     {
         Logg.Info("PERISVC--->print_txn_receipt   INFO: Entered");
         uint ret = PrtOpen("USB001");
-        if (ret == 0 || ret == 11)
+        if (ret == PRT_SUCCESS || ret == PRT_ERR_ALREADYOPEN)
         {
             ret = PrtLoad();
         }
@@ -781,7 +781,7 @@ internal class TvsPassbook
         try
         {
             uint openStatus = PrtOpen("COM11");
-            if (openStatus == 0 || openStatus == 11)
+            if (openStatus == PRT_SUCCESS || openStatus == PRT_ERR_ALREADYOPEN)
             {
                 Logg.Info("PERISVC--->CAPTURE   INFO:  STATUS" + openStatus);
                 var printerStatus = PrtStatus();
@@ -795,8 +795,8 @@ internal class TvsPassbook
                         uint bar = 0;
                         if (bar == 0 || bar == 1)
                         {
-                            uint maxchars = Convert.ToUInt32(512),
-                             chars = Convert.ToUInt32(0);
+                            uint maxchars = 512,
+                             chars = 0;
                             byte[] hexvalue = new byte[512];
                             if (hexvalue != null)
                             {
@@ -873,10 +873,10 @@ internal class TvsPassbook
         try
         {
             receipt = PrtOpen("USB");
-            if (receipt == 0 || receipt == 11)
+            if (receipt == PRT_SUCCESS || receipt == PRT_ERR_ALREADYOPEN)
             {
                 PrtStatus();
-                if (receipt == 0 || receipt == 11)
+                if (receipt == PRT_SUCCESS || receipt == PRT_ERR_ALREADYOPEN)
                 {
                     receipt = PrtEject();
                 }

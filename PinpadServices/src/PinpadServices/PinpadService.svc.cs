@@ -927,11 +927,11 @@ namespace PinpadServices
             // withdrawal. txnType is used only when none of the three flags is set.
             if (isCashDeposit)
             {
-                param.TransType = 0x21;
+                param.TransType = StringToByteArray(TransTypeCD)[0];
             }
             else if (isBalanceEnquiry)
             {
-                param.TransType = 0x31;
+                param.TransType = StringToByteArray(TransTypeBE)[0];
             }
             else if (isCashWdl)
             {
