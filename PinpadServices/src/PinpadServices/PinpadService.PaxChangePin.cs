@@ -428,7 +428,8 @@ namespace PinpadServices
                         int ret = emv.cardAuth();
                         Logg.Debug("pax_ChangePin:  INFO : Card Auth i : " + ret);
 
-                        // 9F06 (the AID) and 9F08 (the card's application version) are hex strings used for the match below.
+                        // 9F06 (the AID) and 9F08 (the card's application version) are hex strings
+                        // used for the match below.
                         byte[] tag_9F06 = emv.getTLVData(0x9F06, EncryptionMode.Clear, 0).data;
                         String cardAID = BitConverter.ToString(tag_9F06, 0, tag_9F06.Length).Replace("-", "");
                         Logg.Debug("pax_ChangePin:  INFO : Card AID : " + cardAID);

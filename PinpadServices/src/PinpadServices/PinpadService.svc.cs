@@ -605,7 +605,8 @@ namespace PinpadServices
         {
             Logg.Info("getTLVDataValues:  INFO : Entered");
 
-            // Each value is turned into uppercase hex with no separators, for example 12-34 becomes "1234".
+            // Each value is turned into uppercase hex with no separators, for example 12-34
+            // becomes "1234".
             string strParm = null;
             EMVData mTlvData = new EMVData();
             byte[] by;
